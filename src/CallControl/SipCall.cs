@@ -11,7 +11,7 @@ namespace CallControl
 		/// <summary>
 		/// Conference is never offered. Reject is added only for incoming calls when branding
 		/// allows it, and Deflect is removed whenever branding disables it. Hold, the microphone
-		/// toggle and Transfer are available only in Establish.
+		/// toggle and Transfer are available only once the call is confirmed.
 		/// </summary>
 		public override CallAction Actions
 		{
@@ -19,7 +19,7 @@ namespace CallControl
 			{
 				CallAction callAction = base.Actions;
 				callAction &= ~CallAction.Conference;
-				if (CallState == CallState.Incoming && UC.Common.Branding.Branding.Sip.UseReject.Value)
+				if (CallState == CallState.Connecting && UC.Common.Branding.Branding.Sip.UseReject.Value)
 				{
 					callAction |= CallAction.Reject;
 				}
@@ -27,14 +27,14 @@ namespace CallControl
 				{
 					callAction &= ~CallAction.Deflect;
 				}
-				if (CallState == CallState.Establish)
+				if (CallState == CallState.Confirmed)
 				{
 					callAction |= CallAction.Hold;
 					// Offers the opposite of the current mute state, so a muted call gets
 					// MicrofoneOn.
 					callAction = (callAction | (base.IsMuted ? CallAction.MicrofoneOn : CallAction.MicrofoneOff));
 				}
-				if (CallState != CallState.Establish)
+				if (CallState != CallState.Confirmed)
 				{
 					callAction &= ~CallAction.Transfer;
 				}
@@ -53,7 +53,7 @@ namespace CallControl
 		/// </summary>
 		public override Dictionary<CallAction, string> GetCustomCallActionsNames()
 		{
-			if (CallState == CallState.Incoming && !UC.Common.Branding.Branding.Sip.RejectMethod.Value.IsNullOrEmpty())
+			if (CallState == CallState.Connecting && !UC.Common.Branding.Branding.Sip.RejectMethod.Value.IsNullOrEmpty())
 			{
 				return new Dictionary<CallAction, string>
 				{

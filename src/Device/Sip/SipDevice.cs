@@ -230,28 +230,28 @@ namespace Device.Sip
 
         #region Private calls
         /// <summary>
-        /// Outgoing REGISTER requests are passed to the peer feature so it records the From URI;
-        /// only NOTIFY bodies from those URIs are later accepted.
+        /// Outgoing SUBSCRIBE requests are passed to the peer feature so it records the subscribed
+        /// URI; only NOTIFY bodies from those URIs are later accepted.
         /// </summary>
         private void Server_OnSignalingSending(object sender, SignalingEventArgs e)
         {
             DataLogger.Log(DeviceType.ToString(), DataDirection.Outgoing, e.Signaling);
 
-            if (e.Signaling.StartsWith("REGISTER", StringComparison.OrdinalIgnoreCase))
+            if (e.Signaling.StartsWith("SUBSCRIBE", StringComparison.OrdinalIgnoreCase))
             {
                 _peerMFeature.OnSubscribeNotify(new SipMessage(e.Signaling));
             }
         }
 
         /// <summary>
-        /// Every received message is logged; only SUBSCRIBE and INVITE requests are handled further
+        /// Every received message is logged; only NOTIFY and INVITE requests are handled further
         /// here.
         /// </summary>
         private void Server_OnSignalingReceived(object sender, SignalingEventArgs e)
         {
             DataLogger.Log(this.DeviceType.ToString(), DataDirection.Incoming, e.Signaling);
 
-            if (e.Signaling.StartsWith("SUBSCRIBE", StringComparison.OrdinalIgnoreCase))
+            if (e.Signaling.StartsWith("NOTIFY", StringComparison.OrdinalIgnoreCase))
             {
                 _peerMFeature.OnNotifyBody(new SipMessage(e.Signaling));
             }
@@ -337,6 +337,38 @@ namespace Device.Sip
                         contactName))
                 }
             );
+        }
+
+        /// <summary>
+        /// A re-INVITE on a live call keeps it confirmed. Its From names the remote party, which the
+        /// asserted identity overrides as on answer; the contact on the remote side is refreshed.
+        /// </summary>
+        private void Server_OnInviteUpdated(object sender, InviteEventArgs e)
+        {
+            var callId = e.SessionId.ToString();
+            var call = _telephonyMFeature.CallHub.GetCallById(callId);
+            if (call == null)
+            {
+                return;
+            }
+
+            var endpoint = e.SipMessage.FromContact;
+            var assertedIdentityContact = e.SipMessage.AssertedIdentityContact;
+            if (UseOriginalCalledInfo.Value && assertedIdentityContact != null)
+            {
+                endpoint = assertedIdentityContact;
+            }
+
+            var remote = CreateContact(new ContactInfo(
+                ExtractNumberFromSipUri(endpoint.Address, Account),
+                UseDiversionForCallName.Value ? endpoint.Name : null));
+
+            _telephonyMFeature.CallHub.UpdateCall(
+                new CallUpdateInfo(callId, CallState.Confirmed)
+                {
+                    Called = call.IsCallerOwner ? remote : null,
+                    Caller = call.IsCallerOwner ? null : remote
+                });
         }
 
         /// <summary>

@@ -112,11 +112,11 @@ namespace Device.Sip
             #region Incoming messages handling
 
             /// <summary>
-            /// Despite its name, this is fed outgoing REGISTER messages and records their From URI.
+            /// Fed outgoing SUBSCRIBE requests; records the URI each one subscribes to.
             /// </summary>
             public void OnSubscribeNotify(SipMessage message)
             {
-                var targetUri = message.Headers[PortSipSettings.FromUri];
+                var targetUri = message.ToContact.Address;
                 if (!subscribedNumbers.Contains(targetUri))
                 {
                     subscribedNumbers.Add(targetUri);
@@ -125,7 +125,7 @@ namespace Device.Sip
 
             /// <summary>
             /// Bodies that start with the content prefix are ignored. A plain dialog-info body is
-            /// handled only when its From URI was registered earlier; otherwise dialog-info parts
+            /// handled only when its notifier's From URI was subscribed earlier; otherwise dialog-info parts
             /// in the extras are handled through the BLF path.
             /// </summary>
             public void OnNotifyBody(SipMessage message)
@@ -138,7 +138,7 @@ namespace Device.Sip
 
                 if (content.TryDeserialize(out dialoginfo parsed4))
                 {
-                    var nativeId = message.Headers[PortSipSettings.FromUri];
+                    var nativeId = message.FromContact.Address;
                     if (!subscribedNumbers.Contains(nativeId))
                     {
                         return;

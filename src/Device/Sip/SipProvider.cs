@@ -60,7 +60,7 @@ public class SipProvider : IPolicyProvider
 
         // Registering and then unloading the client is the login check; a failed load rethrows
         // after logging, so no profile is returned for bad credentials.
-        var client = new SipClient(Branding.Branding.Sip.LicenseKey19.Value);
+        var client = new SipClient(UC.Common.Branding.Branding.Sip.LicenseKey19.Value);
         try
         {
             client.Load(new()
@@ -92,7 +92,7 @@ public class SipProvider : IPolicyProvider
             new DeviceProfile(LogHeader)
             {
                 DeviceClass = DeviceClass.Own,
-                DeviceType = DeviceType.Sip,
+                DeviceType = DeviceType.SIP,
                 Username = username,
                 Domain = domain,
                 Extension = credentials.Extension,

@@ -38,7 +38,7 @@ namespace Device.Sip.Client
         /// Group 1 is the optional display name before '&lt;', group 2 the address. For "Bob
         /// &lt;sip:1@x&gt;" this gives "Bob " and "sip:1@x".
         /// </summary>
-        private static readonly Regex RxContactAddr = new Regex(@"(?:([^<]+)<)*\s*([^>]+)\s*>*");
+        private static readonly Regex RxContactAddr = new Regex(@"(?:([^<]*)<)*\s*([^>]+)\s*>*");
 
         public SipMessage(string str)
         {
