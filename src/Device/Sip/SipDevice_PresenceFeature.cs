@@ -125,8 +125,8 @@ namespace Device.Sip
 
             /// <summary>
             /// Bodies that start with the content prefix are ignored. A plain dialog-info body is
-            /// handled only when its notifier's From URI was subscribed earlier; otherwise dialog-info parts
-            /// in the extras are handled through the BLF path.
+            /// handled only when its notifier's From URI was subscribed to earlier; otherwise
+            /// dialog-info parts in the extras are handled through the BLF path.
             /// </summary>
             public void OnNotifyBody(SipMessage message)
             {

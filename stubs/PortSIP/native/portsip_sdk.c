@@ -826,6 +826,7 @@ static void party_texts(Session *s, Event *ev, const char *reason)
         set_texts(ev, local_dn, local, remote_dn, remote, reason, NULL);
 }
 
+/* The offer's audio and video codec names, and whether it has audio and video. */
 static void media_texts(Event *ev, const char *msg, int first)
 {
     const char *sdp = body_of(msg);
@@ -833,6 +834,17 @@ static void media_texts(Event *ev, const char *msg, int first)
     sdp_codec_names(sdp, names, sizeof names);
     ev->text[first] = strdup(names);
     ev->text[first + 1] = strdup("");
+    ev->b1 = strstr(sdp, "m=audio") != NULL;
+    ev->b2 = strstr(sdp, "m=video") != NULL;
+}
+
+/* An incoming or answered call: both parties, the media and the message. */
+static void call_event(Engine *e, int kind, Session *s, const char *msg)
+{
+    Event *ev = event(e, kind, s->id);
+    party_texts(s, ev, NULL);
+    media_texts(ev, msg, 4);
+    ev->msg = strdup(msg);
 }
 
 static void send_ack(Engine *e, Session *s, const char *branch, const char *to_value, unsigned cseq)
@@ -880,13 +892,7 @@ static void invite_answered(Engine *e, Tx *tx, int code, const char *reason, con
         return;
     }
     s->state = ST_CONFIRMED;
-    const char *sdp = body_of(msg);
-    Event *ev = event(e, H_InviteAnswered, s->id);
-    party_texts(s, ev, NULL);
-    media_texts(ev, msg, 4);
-    ev->b1 = strstr(sdp, "m=audio") != NULL;
-    ev->b2 = strstr(sdp, "m=video") != NULL;
-    ev->msg = strdup(msg);
+    call_event(e, H_InviteAnswered, s, msg);
     event(e, H_InviteConnected, s->id);
 }
 
@@ -902,12 +908,12 @@ static void invite_provisional(Engine *e, Tx *tx, int code, const char *reason, 
         event(e, H_InviteTrying, s->id);
     else if (code == 183)
     {
-        const char *sdp = body_of(msg);
+        /* Progress reports early media first, then audio and video. */
         Event *ev = event(e, H_InviteSessionProgress, s->id);
         media_texts(ev, msg, 0);
-        ev->b1 = sdp[0] != 0;
-        ev->b2 = strstr(sdp, "m=audio") != NULL;
-        ev->b3 = strstr(sdp, "m=video") != NULL;
+        ev->b3 = ev->b2;
+        ev->b2 = ev->b1;
+        ev->b1 = body_of(msg)[0] != 0;
         ev->msg = strdup(msg);
     }
     else if (code >= 180)
@@ -1034,14 +1040,7 @@ static void incoming_invite(Engine *e, const char *msg, const struct sockaddr_in
     contact_header(e, contact, sizeof contact);
     respond_invite(e, s, 100, NULL, NULL);
     respond_invite(e, s, 180, contact, NULL);
-
-    const char *sdp = body_of(msg);
-    Event *ev = event(e, H_InviteIncoming, s->id);
-    party_texts(s, ev, NULL);
-    media_texts(ev, msg, 4);
-    ev->b1 = strstr(sdp, "m=audio") != NULL;
-    ev->b2 = strstr(sdp, "m=video") != NULL;
-    ev->msg = strdup(msg);
+    call_event(e, H_InviteIncoming, s, msg);
 }
 
 static void reinvite(Engine *e, Session *s, const char *msg, const struct sockaddr_in *src)
@@ -1055,21 +1054,13 @@ static void reinvite(Engine *e, Session *s, const char *msg, const struct sockad
     respond(e, msg, src, 200, s->local_tag, contact, sdp, s->id);
 
     bool hold = strcmp(sdp_direction(offer), "sendrecv") != 0;
-    bool audio = strstr(offer, "m=audio") != NULL, video = strstr(offer, "m=video") != NULL;
     if (hold && !s->remote_hold)
         event(e, H_RemoteHold, s->id);
     else if (!hold && s->remote_hold)
-    {
-        Event *ev = event(e, H_RemoteUnHold, s->id);
-        media_texts(ev, msg, 0);
-        ev->b1 = audio;
-        ev->b2 = video;
-    }
+        media_texts(event(e, H_RemoteUnHold, s->id), msg, 0);
     s->remote_hold = hold;
     Event *ev = event(e, H_InviteUpdated, s->id);
     media_texts(ev, msg, 0);
-    ev->b1 = audio;
-    ev->b2 = video;
     ev->msg = strdup(msg);
 }
 

@@ -361,15 +361,11 @@ namespace Device.Sip.Client
 
         int b.onInviteSessionProgress(int sessionId, string audioCodecs, string videoCodecs, bool existsEarlyMedia, bool existsAudio, bool existsVideo, StringBuilder sipMessage)
         {
-            Raise(InviteSessionProgress, () => new InviteEventArgs
+            Raise(InviteSessionProgress, () =>
             {
-                SessionId = sessionId,
-                SipMessage = sipMessage,
-                AudioCodecNames = audioCodecs,
-                VideoCodecNames = videoCodecs,
-                ExistsEarlyMedia = existsEarlyMedia,
-                ExistsAudio = existsAudio,
-                ExistsVideo = existsVideo
+                var args = Invite(sessionId, null, null, null, null, audioCodecs, videoCodecs, existsAudio, existsVideo, sipMessage);
+                args.ExistsEarlyMedia = existsEarlyMedia;
+                return args;
             });
             return 0;
         }
@@ -394,15 +390,7 @@ namespace Device.Sip.Client
 
         int b.onInviteUpdated(int sessionId, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo, bool existsScreen, StringBuilder sipMessage)
         {
-            Raise(InviteUpdated, () => new InviteEventArgs
-            {
-                SessionId = sessionId,
-                SipMessage = sipMessage,
-                AudioCodecNames = audioCodecs,
-                VideoCodecNames = videoCodecs,
-                ExistsAudio = existsAudio,
-                ExistsVideo = existsVideo
-            });
+            Raise(InviteUpdated, () => Invite(sessionId, null, null, null, null, audioCodecs, videoCodecs, existsAudio, existsVideo, sipMessage));
             return 0;
         }
 
