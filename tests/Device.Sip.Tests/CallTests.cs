@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Device.Sip.Client;
+using Device.Sip.Client.Exceptions;
 using Device.Sip.Tests.Support;
 using UC.Common.Core;
 using UC.Common.Device;
@@ -273,6 +274,21 @@ public class CallTests
         var moved = await peer.ExpectResponse(302, "INVITE");
         Assert.Equal("<sip:400@example.test>", moved.Headers["Contact"]);
         Assert.Null(device.Telephony().CallHub.GetCallById(call.HostId));
+        await device.Unload(false);
+    }
+
+    [Fact]
+    public async Task Engine_refusal_of_an_action_surfaces_with_its_code()
+    {
+        Host.Brand();
+        using var peer = new SipPeer();
+        var device = await Host.Load(peer);
+        var (call, _) = await Live(device, peer);
+
+        var error = await Assert.ThrowsAsync<SipException>(() => device.Telephony().Deflect(call, new PreparedNumber("400")));
+
+        Assert.Equal(PortSIP.PortSIP_Errors.ECoreWrongCallState, error.ErrorCode);
+        Assert.Equal(CallState.Confirmed, call.CallState);
         await device.Unload(false);
     }
 
