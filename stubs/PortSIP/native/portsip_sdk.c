@@ -151,7 +151,7 @@ typedef struct
 typedef struct
 {
     int id;
-    char call_id[128], local_tag[40], remote_tag[128], uri[256];
+    char call_id[128], local_tag[40], uri[256];
 } Subscription;
 
 enum { TX_FREE, TX_REGISTER, TX_UNREGISTER, TX_INVITE, TX_REINVITE, TX_BYE, TX_CANCEL, TX_REFER, TX_INFO, TX_SUBSCRIBE, TX_OPTIONS };
@@ -970,14 +970,6 @@ static void finish(Engine *e, Tx *tx, int code, const char *reason, const char *
     case TX_SUBSCRIBE:
         if (code >= 300)
             event(e, H_SubscriptionFailure, tx->owner)->code = code;
-        else
-            for (int i = 0; i < MAX_SUBS; i++)
-                if (e->subs[i].id == tx->owner)
-                {
-                    char to[512];
-                    header(msg, "To", "t", to, sizeof to);
-                    param_of(to, "tag", e->subs[i].remote_tag, sizeof e->subs[i].remote_tag);
-                }
         break;
     }
 }
