@@ -177,10 +177,8 @@ namespace UC.Common.Device
     {
         public DeviceProfile(string providerId)
         {
-            ProviderId = providerId;
         }
 
-        public string ProviderId { get; }
         public DeviceClass DeviceClass { get; set; }
         public DeviceType DeviceType { get; set; }
         public string Username { get; set; }
@@ -309,11 +307,15 @@ namespace UC.Common.Device
             _keepAlive = Task.Run(() => KeepAliveLoop(new KeepAliveState { InitialState = initialState }, token));
         }
 
+        /// <summary>
+        /// An unloaded device is not ready, and its hook state is again the one before any load.
+        /// </summary>
         public async Task Unload(bool reset)
         {
             _keepAliveCancel?.Cancel();
             await _keepAlive;
             await InnerUnload(reset);
+            ReadyState(false, HookState.Unknown);
         }
 
         public Contact CreateContact(ContactInfo info)

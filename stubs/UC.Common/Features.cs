@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using UC.Common.Core;
+using UC.Common.EventArgs;
 using UC.Common.Graphics.Primitives;
 
 namespace UC.Common.Device.Features
@@ -71,12 +72,41 @@ namespace UC.Common.Device.Features
 
         /// <summary>
         /// Without a transfer of its own, a device transfers blind by consulting the destination and
-        /// completing at once.
+        /// completing once the consult call rings or is answered: before that its dialog cannot be
+        /// taken over. A consult call that fails or goes away completes nothing.
         /// </summary>
         public virtual async Task TransferBlind(Call call, PreparedNumber destination, DialingEndpoint dialingEndpoint)
         {
             var consult = await TransferConsult(call, destination, dialingEndpoint);
-            await TransferComplete(call, consult);
+            var reached = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            void Check()
+            {
+                if (CallHub.GetCallById(consult.HostId) != consult || consult.CallState == CallState.Failed)
+                {
+                    reached.TrySetResult(false);
+                }
+                else if (consult.CallState is CallState.Trying or CallState.Confirmed)
+                {
+                    reached.TrySetResult(true);
+                }
+            }
+            EventHandler<UpdatedEventArgs> updated = (_, _) => Check();
+            EventHandler<CallEventArgs> removed = (_, _) => Check();
+            consult.Updated += updated;
+            CallHub.CallRemoved += removed;
+            try
+            {
+                Check();
+                if (await reached.Task)
+                {
+                    await TransferComplete(call, consult);
+                }
+            }
+            finally
+            {
+                consult.Updated -= updated;
+                CallHub.CallRemoved -= removed;
+            }
         }
 
         protected abstract Task<Call> InnerMakeCallAsync(PreparedNumber destination, DialingEndpoint dialingEndpoint, string origin = null);
@@ -183,7 +213,5 @@ namespace UC.Common.Graphics.Primitives
 {
     public struct UcSizeF
     {
-        public float Width { get; set; }
-        public float Height { get; set; }
     }
 }

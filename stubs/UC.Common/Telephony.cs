@@ -90,7 +90,6 @@ namespace UC.Common.Device
         public Contact Caller { get; private set; }
         public Contact Called { get; private set; }
         public bool IsCallerOwner { get; private set; }
-        public bool IsCalledOwner { get; private set; }
         public bool IsMuted { get; private set; }
         public Sounds Sound { get; private set; }
 
@@ -135,7 +134,6 @@ namespace UC.Common.Device
             Caller = info.Caller ?? Caller;
             Called = info.Called ?? Called;
             IsCallerOwner = info.IsCallerOwner ?? IsCallerOwner;
-            IsCalledOwner = info.IsCalledOwner ?? IsCalledOwner;
             IsMuted = info.IsMuted ?? IsMuted;
             Sound = info.Sound ?? Sound;
         }

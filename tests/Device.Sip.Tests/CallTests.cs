@@ -193,13 +193,15 @@ public class CallTests
         Host.Brand(("sipRejectMethod", method));
         using var peer = new SipPeer();
         var device = await Host.Load(peer);
-        var (call, _) = await Incoming(device, peer);
+        var (call, callId) = await Incoming(device, peer);
 
         await device.Telephony().Hangup(call);
 
-        await peer.ExpectResponse(code, "INVITE");
+        var answer = await peer.ExpectResponse(code, "INVITE");
         if (code == 200)
         {
+            Assert.False(await peer.Gets("BYE", 300));
+            peer.Request("ACK", answer.From, answer.To, callId);
             await peer.Expect("BYE");
         }
         Assert.Null(device.Telephony().CallHub.GetCallById(call.HostId));
@@ -278,17 +280,18 @@ public class CallTests
     }
 
     [Fact]
-    public async Task Engine_refusal_of_an_action_surfaces_with_its_code()
+    public async Task Engine_refusal_of_a_consult_call_surfaces_with_its_code_and_leaves_the_call_unheld()
     {
         Host.Brand();
         using var peer = new SipPeer();
         var device = await Host.Load(peer);
         var (call, _) = await Live(device, peer);
 
-        var error = await Assert.ThrowsAsync<SipException>(() => device.Telephony().Deflect(call, new PreparedNumber("400")));
+        var error = await Assert.ThrowsAsync<SipException>(() => device.Telephony().TransferConsult(call, new PreparedNumber(""), null));
 
-        Assert.Equal(PortSIP.PortSIP_Errors.ECoreWrongCallState, error.ErrorCode);
+        Assert.Equal(PortSIP.PortSIP_Errors.ECoreInvalidArgument, error.ErrorCode);
         Assert.Equal(CallState.Confirmed, call.CallState);
+        Assert.False(await peer.Gets("INVITE", 300));
         await device.Unload(false);
     }
 
@@ -316,13 +319,15 @@ public class CallTests
         var device = await Host.Load(peer);
         var (call, _) = await Live(device, peer);
 
-        await device.Telephony().TransferBlind(call, new PreparedNumber("400"), null);
+        var transfer = device.Telephony().TransferBlind(call, new PreparedNumber("400"), null);
 
-        Assert.Contains("a=sendonly", (await peer.Expect("INVITE")).Body);
-        var consult = await peer.Expect("INVITE");
-        var refer = await peer.Expect("REFER");
-        Assert.StartsWith("INVITE sip:400@example.test ", consult.Prefix);
-        Assert.Contains("?Replaces=", refer.Headers["Refer-To"]);
+        var consult = await peer.Expect(m => m.Prefix!.StartsWith("INVITE sip:400@example.test "), "the consult call");
+        await peer.Expect(m => m.Prefix!.StartsWith("INVITE ") && m.Body!.Contains("a=sendonly"), "the hold");
+        Assert.False(await peer.Gets("REFER", 300));
+        peer.Reply(consult, 180, "Ringing");
+        await transfer;
+        var replaces = Uri.UnescapeDataString((await peer.Expect("REFER")).Headers["Refer-To"]!);
+        Assert.Contains($"Replaces={consult.Headers["Call-ID"]};to-tag={SipPeer.Tag};from-tag=", replaces);
         Assert.Null(device.Telephony().CallHub.GetCallById(call.HostId));
         await device.Unload(false);
     }
@@ -337,8 +342,8 @@ public class CallTests
 
         var consult = await device.Telephony().TransferConsult(call, new PreparedNumber("400"), null);
 
-        Assert.Contains("a=sendonly", (await peer.Expect("INVITE")).Body);
-        var consultInvite = await peer.Expect("INVITE");
+        var consultInvite = await peer.Expect(m => m.Prefix!.StartsWith("INVITE sip:400@example.test "), "the consult call");
+        await peer.Expect(m => m.Prefix!.StartsWith("INVITE ") && m.Body!.Contains("a=sendonly"), "the hold");
         Assert.Equal((CallState.Held, CallState.Dialing), (call.CallState, consult.CallState));
         peer.Reply(consultInvite, 200, "OK", "", SipPeer.Sdp);
         await device.Until(consult.HostId, CallState.Confirmed);
@@ -397,6 +402,97 @@ public class CallTests
         Assert.Contains("m=audio", (await peer.ExpectResponse(200, "INVITE")).Body);
         await Host.Until(() => call.Called.Tel == "404", "the new remote party");
         Assert.Equal((CallState.Confirmed, "\"Dave\" "), (call.CallState, call.Called.DisplayName));
+        await device.Unload(false);
+    }
+
+    [Fact]
+    public async Task Re_invite_on_a_held_call_leaves_it_held()
+    {
+        Host.Brand();
+        using var peer = new SipPeer();
+        var device = await Host.Load(peer);
+        var (call, invite) = await Live(device, peer);
+        await device.Telephony().Hold(call);
+        await peer.Expect("INVITE");
+
+        peer.InDialog(invite, "INVITE", "P-Asserted-Identity: <sip:404@example.test>\r\n", SipPeer.Sdp.Replace("sendrecv", "sendonly"));
+
+        await Host.Until(() => call.Called.Tel == "404", "the new remote party");
+        Assert.Equal(CallState.LocalHold, call.CallState);
+        await device.Unload(false);
+    }
+
+    /// <summary>
+    /// Through a record-routing proxy: the device answers with the INVITE's Record-Route and sends
+    /// its own requests in that dialog along it, and routes the ACK of a call it placed along the
+    /// answer's Record-Route in reverse.
+    /// </summary>
+    [Fact]
+    public async Task Dialogs_follow_the_record_route_of_a_proxy_in_both_directions()
+    {
+        Host.Brand();
+        using var peer = new SipPeer();
+        var device = await Host.Load(peer);
+        const string near = "<sip:127.0.0.1;lr>", far = "<sip:edge.example.test;lr>";
+        var recordRoute = $"Record-Route: {near}\r\nRecord-Route: {far}\r\n";
+        var (incoming, callId) = await Incoming(device, peer, Bob, recordRoute);
+
+        await device.Telephony().Answer(incoming, null);
+        var ok = await peer.ExpectResponse(200, "INVITE");
+        Assert.Equal(new[] { near, far }, ok.Headers.GetValues("Record-Route"));
+        var acknowledged = new TaskCompletionSource();
+        incoming.Updated += (_, _) => acknowledged.TrySetResult();
+        peer.Request("ACK", ok.From, ok.To, callId);
+        await acknowledged.Task.WaitAsync(TimeSpan.FromSeconds(6));
+        await device.Telephony().SendDigits(incoming, "1");
+        await device.Telephony().Hangup(incoming);
+
+        Assert.Equal($"{near}, {far}", (await peer.Expect("INFO")).Headers["Route"]);
+        Assert.Equal($"{near}, {far}", (await peer.Expect("BYE")).Headers["Route"]);
+        var (_, invite) = await Outgoing(device, peer);
+        peer.Reply(invite, 200, "OK", recordRoute, SipPeer.Sdp);
+        Assert.Equal($"{far}, {near}", (await peer.Expect("ACK")).Headers["Route"]);
+        await device.Unload(false);
+    }
+
+    [Fact]
+    public async Task Redirected_call_goes_on_to_the_new_contact()
+    {
+        Host.Brand();
+        using var peer = new SipPeer();
+        var device = await Host.Load(peer);
+        var (call, invite) = await Outgoing(device, peer);
+
+        peer.Reply(invite, 302, "Moved Temporarily", "Contact: <sip:400@example.test>\r\n");
+
+        await peer.Expect("ACK");
+        var redirected = await peer.Expect(m => m.Prefix!.StartsWith("INVITE sip:400@example.test "), "the INVITE to the new contact");
+        Assert.Equal(invite.Headers["Call-ID"], redirected.Headers["Call-ID"]);
+        peer.Reply(redirected, 200, "OK", "", SipPeer.Sdp);
+        await device.Until(call.HostId, CallState.Confirmed);
+        await device.Unload(false);
+    }
+
+    /// <summary>
+    /// The peer takes the account's digest for the registration, so the device is available only
+    /// once its answer to the challenge is right; the call is then challenged as a proxy does.
+    /// </summary>
+    [Fact]
+    public async Task Challenged_registration_and_call_are_sent_again_with_the_account_digest()
+    {
+        Host.Brand();
+        using var peer = new SipPeer { Account = ("201", "secret") };
+        var device = await Host.Load(peer);
+        var (call, invite) = await Outgoing(device, peer);
+
+        peer.Reply(invite, 407, "Proxy Authentication Required", $"Proxy-Authenticate: {peer.Challenge}\r\n");
+
+        await peer.Expect("ACK");
+        var again = await peer.Expect(m => m.Prefix!.StartsWith("INVITE ") && m.Headers["Proxy-Authorization"] != null, "the INVITE with credentials");
+        Assert.True(peer.Authorized(again, "Proxy-Authorization"));
+        Assert.Equal(invite.Headers["Call-ID"], again.Headers["Call-ID"]);
+        peer.Reply(again, 200, "OK", "", SipPeer.Sdp);
+        await device.Until(call.HostId, CallState.Confirmed);
         await device.Unload(false);
     }
 

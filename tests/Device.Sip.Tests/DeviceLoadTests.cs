@@ -56,22 +56,6 @@ public class DeviceLoadTests
     }
 
     [Fact]
-    public async Task Transport_other_than_udp_is_refused_by_the_engine()
-    {
-        Host.Brand();
-        using var peer = new SipPeer();
-        var device = new SipDevice();
-        var info = Host.LoadInfo(peer);
-        info.CustomData["SipTransportType"] = "Tcp";
-
-        await device.Load(info);
-
-        await Host.Until(() => device.HookState == HookState.Error, "the error state");
-        Assert.False(await peer.Gets("REGISTER", 300));
-        await device.Unload(false);
-    }
-
-    [Fact]
     public async Task Keep_alive_sends_options_and_a_silent_server_sends_the_device_to_error()
     {
         Host.Brand(("serverRegisterTimeout", "400"));

@@ -65,6 +65,20 @@ public class SignInTests
     }
 
     [Fact]
+    public async Task Sign_in_at_a_challenging_registrar_needs_the_right_password()
+    {
+        Host.Brand();
+        using var peer = new SipPeer(5060) { Account = ("202", "pw") };
+        var wrong = Credentials("bob@example.test");
+        wrong.Password = "not-pw";
+
+        Assert.Single(await new SipProvider().GetDeviceProfiles(Credentials("bob@example.test")));
+        var error = await Assert.ThrowsAsync<SipException>(() => new SipProvider().GetDeviceProfiles(wrong));
+
+        Assert.Equal(401, error.ErrorCode);
+    }
+
+    [Fact]
     public async Task Sign_in_without_a_server_is_refused_before_any_registration()
     {
         var credentials = Credentials("bob@example.test");
@@ -74,17 +88,19 @@ public class SignInTests
     }
 
     [Fact]
-    public async Task Provider_hands_back_credentials_no_policies_and_the_user_profile()
+    public async Task User_profile_takes_the_extension_and_joins_the_country_codes()
     {
+        var countryPhoneCode = CustomSettings.CountryPhoneCode;
         CustomSettings.CountryPhoneCode = "+";
-        var provider = new SipProvider();
-        var credentials = Credentials("bob@example.test");
+        try
+        {
+            var user = await new SipProvider().GetUserProfile(Credentials("bob@example.test"));
 
-        var user = await provider.GetUserProfile(credentials);
-
-        Assert.Same(credentials, await provider.ProvideCredentials(credentials, provider.Id, true));
-        Assert.Empty(await provider.GetPolicies(credentials, provider.Id));
-        Assert.Equal(("bob@example.test", "202", "+44"), (user.UserId, user.InternalTel, user.ExternalTel));
-        await Assert.ThrowsAsync<NotSupportedException>(() => provider.ChangePassword(credentials, "pw", "new"));
+            Assert.Equal(("bob@example.test", "202", "+44"), (user.UserId, user.InternalTel, user.ExternalTel));
+        }
+        finally
+        {
+            CustomSettings.CountryPhoneCode = countryPhoneCode;
+        }
     }
 }

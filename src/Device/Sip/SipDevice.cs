@@ -340,8 +340,9 @@ namespace Device.Sip
         }
 
         /// <summary>
-        /// A re-INVITE on a live call keeps it confirmed. Its From names the remote party, which the
-        /// asserted identity overrides as on answer; the contact on the remote side is refreshed.
+        /// A re-INVITE on a live call keeps it in the state it is in, held or not. Its From names the
+        /// remote party, which the asserted identity overrides as on answer; the contact on the
+        /// remote side is refreshed.
         /// </summary>
         private void Server_OnInviteUpdated(object sender, InviteEventArgs e)
         {
@@ -364,7 +365,7 @@ namespace Device.Sip
                 UseDiversionForCallName.Value ? endpoint.Name : null));
 
             _telephonyMFeature.CallHub.UpdateCall(
-                new CallUpdateInfo(callId, CallState.Confirmed)
+                new CallUpdateInfo(callId)
                 {
                     Called = call.IsCallerOwner ? remote : null,
                     Caller = call.IsCallerOwner ? null : remote

@@ -21,10 +21,13 @@ namespace Device.Sip
                 {
                     // Applies audio to the current client and stores it so a rebuilt client gets
                     // it again; with no client it is still stored.
-                    await SetupAudioInUiThread(client, info, Device.Account?.SourceIp);
+                    if (client != null)
+                    {
+                        await SetupAudioInUiThread(client, info, Device.Account?.SourceIp);
+                    }
 
                     Device._audioInfo = info;
-                }, true);
+                }, false);
             }
         }
     }

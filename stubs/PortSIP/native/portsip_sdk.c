@@ -5,6 +5,8 @@
  * address and port, registers with the configured server, places, answers, holds, transfers and
  * ends calls, sends DTMF as INFO, subscribes to dialog events and answers what the server sends.
  * Every request goes to the configured server; responses go back where the request came from.
+ * Answers carry the request's Record-Route, a 3xx to a call is followed, and a 401/407 is answered
+ * once with an MD5 digest (MD5 from OpenSSL's libcrypto).
  * Handlers are called with the real message text and never while the engine's lock is held.
  * The error codes are those of PortSIP_Errors.cs. No licence key is ever accepted.
  */
@@ -24,6 +26,7 @@
 #include <sys/socket.h>
 #include <time.h>
 #include <unistd.h>
+#include <openssl/evp.h>
 
 #define EXPORT __attribute__((visibility("default")))
 
@@ -35,7 +38,7 @@ enum
     ERR_TRANSPORT = -70004,
     ERR_SOCKET = -70005,
     ERR_SESSION = -70006,
-    ERR_STATE = -70007,
+    ERR_WRONG_STATE = -70007,
     ERR_NOT_REGISTERED = -70008
 };
 
@@ -43,6 +46,7 @@ enum
 #define MAX_SUBS 32
 #define MAX_TX 64
 #define MAX_CODECS 16
+#define MAX_REDIRECTS 4
 #define TIMEOUT_MS 4000
 #define FIRST_RETRANSMIT_MS 500
 #define MSG_SIZE 16384
@@ -86,6 +90,7 @@ typedef int (*SignalingCb)(int, char *);
 typedef int (*MessageCb)(char *);
 typedef int (*NotifyCb)(int, char *, const unsigned char *, int);
 typedef int (*CodeCb)(int, int);
+typedef int (*ForwardCb)(const char *);
 
 EXPORT void *PSCallback_createCallbackDispatcher(void)
 {
@@ -131,13 +136,14 @@ enum
     ST_CLOSING,  /* our INVITE was cancelled; its final answer ends the session quietly */
     ST_RINGING,  /* an INVITE we have not answered */
     ST_ANSWERED, /* we answered; the ACK has not come */
-    ST_CONFIRMED
+    ST_CONFIRMED,
+    ST_ENDING    /* we answered and hung up; the BYE waits for the ACK */
 };
 
 typedef struct
 {
-    int id, state;
-    bool incoming, remote_hold;
+    int id, state, redirects;
+    bool incoming, remote_hold, offer;
     char call_id[128], local_tag[40], remote_tag[128];
     char local_uri[256], remote_uri[256]; /* name-addr without tag */
     char target[256];                     /* request-URI of our next request in the dialog */
@@ -146,6 +152,9 @@ typedef struct
     char invite_branch[40];
     char *invite; /* the INVITE we answer */
     struct sockaddr_in invite_from;
+    char dtmf[64]; /* tones waiting for the INFO before them to be answered */
+    int dtmf_duration;
+    long long bye_ms; /* when an ending session sends its BYE without the ACK */
 } Session;
 
 typedef struct
@@ -159,7 +168,7 @@ enum { TX_FREE, TX_REGISTER, TX_UNREGISTER, TX_INVITE, TX_REINVITE, TX_BYE, TX_C
 typedef struct
 {
     int kind, owner, interval;
-    bool provisional;
+    bool provisional, authorized;
     char branch[40], method[16];
     char *msg;
     long long next_ms, deadline_ms;
@@ -178,7 +187,7 @@ typedef struct
 
     bool has_server;
     struct sockaddr_in server;
-    char user[128], display[128], auth[128], domain[128];
+    char user[128], display[128], auth[128], password[128], domain[128];
 
     bool rport, early_media, tags3gpp, sig_send, sig_recv, mic_muted, aec, agc, ans;
     int prack, srtp, rec_dev, play_dev;
@@ -574,6 +583,9 @@ static void deliver(Engine *e, Event *ev)
     case H_SubscriptionFailure:
         ((CodeCb)f)(ev->id, ev->code);
         break;
+    case H_InviteBeginingForward:
+        ((ForwardCb)f)(t[0]);
+        break;
     }
 }
 
@@ -714,6 +726,7 @@ static void send_request(Engine *e, int kind, int owner, int session_id, const c
             tx->kind = kind;
             tx->owner = owner;
             tx->provisional = false;
+            tx->authorized = false;
             snprintf(tx->branch, sizeof tx->branch, "z9hG4bK%s", branch);
             copy(tx->method, sizeof tx->method, method);
             tx->msg = strdup(msg);
@@ -768,7 +781,8 @@ static const char *reason_of(int code)
     }
 }
 
-/* Answers a request: its Via, From, Call-ID and CSeq copied, our tag added to To when it has none. */
+/* Answers a request: its Via, Record-Route, From, Call-ID and CSeq copied, our tag added to To when
+   it has none. The Record-Route lets the caller route the dialog through the same proxies. */
 static void respond(Engine *e, const char *request, const struct sockaddr_in *to_addr, int code, const char *tag,
                     const char *extra, const char *body, int session_id)
 {
@@ -776,6 +790,8 @@ static void respond(Engine *e, const char *request, const struct sockaddr_in *to
     int len = snprintf(msg, sizeof msg, "SIP/2.0 %d %s\r\n", code, reason_of(code));
     for (int i = 0; header_n(request, "Via", "v", i, value, sizeof value); i++)
         len += snprintf(msg + len, sizeof msg - len, "Via: %s\r\n", value);
+    for (int i = 0; header_n(request, "Record-Route", NULL, i, value, sizeof value); i++)
+        len += snprintf(msg + len, sizeof msg - len, "Record-Route: %s\r\n", value);
     header(request, "From", "f", value, sizeof value);
     len += snprintf(msg + len, sizeof msg - len, "From: %s\r\n", value);
     header(request, "To", "t", value, sizeof value);
@@ -852,6 +868,62 @@ static void send_ack(Engine *e, Session *s, const char *branch, const char *to_v
     send_in_dialog(e, s, TX_FREE, "ACK", cseq, branch, to_value, NULL, NULL, NULL);
 }
 
+/* Sends the session's INVITE to its target with a new branch at the session's CSeq. */
+static void send_invite(Engine *e, Session *s)
+{
+    char sdp[2048];
+    s->invite_cseq = s->cseq;
+    token(s->invite_branch, sizeof s->invite_branch);
+    build_sdp(e, s->id, "sendrecv", e->codecs, e->ncodecs, sdp, sizeof sdp);
+    send_in_dialog(e, s, TX_INVITE, "INVITE", s->cseq, s->invite_branch, NULL, NULL, "application/sdp",
+                   s->offer ? sdp : NULL);
+}
+
+static void send_bye(Engine *e, Session *s)
+{
+    send_in_dialog(e, s, TX_BYE, "BYE", ++s->cseq, NULL, NULL, NULL, NULL, NULL);
+    free_session(s);
+}
+
+/* Follows a 3xx's first Contact with a new INVITE on the same session; false when there is none,
+   it names the target just tried, or the call was redirected too often. */
+static bool redirect(Engine *e, Session *s, const char *msg)
+{
+    char value[512], uri[256];
+    if (s->state != ST_CALLING || s->redirects == MAX_REDIRECTS || !header(msg, "Contact", "m", value, sizeof value))
+        return false;
+    uri_of(value, uri, sizeof uri);
+    if (!uri[0] || strcmp(uri, s->target) == 0)
+        return false;
+    s->redirects++;
+    copy(s->target, sizeof s->target, uri);
+    s->remote_tag[0] = 0;
+    s->cseq++;
+    send_invite(e, s);
+    event(e, H_InviteBeginingForward, s->id)->text[0] = strdup(uri);
+    return true;
+}
+
+static bool pending(Engine *e, int kind, int owner)
+{
+    for (int i = 0; i < MAX_TX; i++)
+        if (e->txs[i].kind == kind && e->txs[i].owner == owner)
+            return true;
+    return false;
+}
+
+/* Sends the first queued tone of a live session; the next one waits for this INFO's final answer, so
+   a proxy cannot reorder them. */
+static void next_info(Engine *e, Session *s)
+{
+    if (!s || s->state != ST_CONFIRMED || !s->dtmf[0])
+        return;
+    char body[64];
+    snprintf(body, sizeof body, "Signal=%c\r\nDuration=%d\r\n", s->dtmf[0], s->dtmf_duration);
+    memmove(s->dtmf, s->dtmf + 1, strlen(s->dtmf));
+    send_in_dialog(e, s, TX_INFO, "INFO", ++s->cseq, NULL, NULL, NULL, "application/dtmf-relay", body);
+}
+
 static void invite_answered(Engine *e, Tx *tx, int code, const char *reason, const char *msg)
 {
     Session *s = session(e, tx->owner);
@@ -862,6 +934,8 @@ static void invite_answered(Engine *e, Tx *tx, int code, const char *reason, con
     if (code >= 300)
     {
         send_ack(e, s, tx->branch + 7, to, s->invite_cseq);
+        if (tx->kind == TX_INVITE && code < 400 && redirect(e, s, msg))
+            return;
         if (tx->kind == TX_INVITE)
         {
             if (s->state != ST_CLOSING)
@@ -887,8 +961,7 @@ static void invite_answered(Engine *e, Tx *tx, int code, const char *reason, con
     send_ack(e, s, NULL, NULL, s->invite_cseq);
     if (s->state == ST_CLOSING)
     {
-        send_in_dialog(e, s, TX_BYE, "BYE", ++s->cseq, NULL, NULL, NULL, NULL, NULL);
-        free_session(s);
+        send_bye(e, s);
         return;
     }
     s->state = ST_CONFIRMED;
@@ -971,7 +1044,132 @@ static void finish(Engine *e, Tx *tx, int code, const char *reason, const char *
         if (code >= 300)
             event(e, H_SubscriptionFailure, tx->owner)->code = code;
         break;
+    case TX_INFO:
+        next_info(e, session(e, tx->owner));
+        break;
     }
+}
+
+/* ---- digest authentication ------------------------------------------------------------------ */
+
+static void md5_hex(char out[33], const char *format, ...)
+{
+    char text[1024];
+    unsigned char digest[EVP_MAX_MD_SIZE];
+    unsigned int len = 0;
+    va_list args;
+    va_start(args, format);
+    vsnprintf(text, sizeof text, format, args);
+    va_end(args);
+    EVP_Digest(text, strlen(text), digest, &len, EVP_md5(), NULL);
+    for (unsigned int i = 0; i < len && i < 16; i++)
+        sprintf(out + 2 * i, "%02x", digest[i]);
+}
+
+/* A parameter of a challenge, without its quotes; empty when it has none. */
+static void auth_param(const char *challenge, const char *name, char *out, size_t n)
+{
+    size_t len = strlen(name);
+    out[0] = 0;
+    for (const char *p = strcasestr(challenge, name); p; p = strcasestr(p + 1, name))
+    {
+        const char *v = p + len + strspn(p + len, " ");
+        if (*v != '=' || (p > challenge && !strchr(" ,\t", p[-1])))
+            continue;
+        v += 1 + strspn(v + 1, " ");
+        if (*v == '"')
+            trim_copy(out, n, v + 1, v + 1 + strcspn(v + 1, "\""));
+        else
+            trim_copy(out, n, v, v + strcspn(v, ", "));
+        return;
+    }
+}
+
+static bool offers_auth(const char *qop)
+{
+    char list[128], *save = NULL;
+    copy(list, sizeof list, qop);
+    for (char *t = strtok_r(list, ", ", &save); t; t = strtok_r(NULL, ", ", &save))
+        if (strcasecmp(t, "auth") == 0)
+            return true;
+    return false;
+}
+
+/* Sends a challenged request once more, with a new branch and CSeq and the credentials for the
+   challenge; false when the response challenges nothing. A challenged INVITE is acknowledged first. */
+static bool authorize(Engine *e, Tx *tx, int code, const char *msg)
+{
+    char challenge[1024], realm[128], nonce[256], opaque[256], qop[128], method[16], uri[256];
+    if (tx->kind == TX_CANCEL ||
+        !header(msg, code == 401 ? "WWW-Authenticate" : "Proxy-Authenticate", NULL, challenge, sizeof challenge))
+        return false;
+    auth_param(challenge, "realm", realm, sizeof realm);
+    auth_param(challenge, "nonce", nonce, sizeof nonce);
+    auth_param(challenge, "opaque", opaque, sizeof opaque);
+    auth_param(challenge, "qop", qop, sizeof qop);
+    trim_copy(method, sizeof method, tx->msg, tx->msg + strcspn(tx->msg, " "));
+    const char *uri_start = tx->msg + strlen(method) + 1;
+    trim_copy(uri, sizeof uri, uri_start, uri_start + strcspn(uri_start, " "));
+
+    bool session_kind = tx->kind == TX_INVITE || tx->kind == TX_REINVITE || tx->kind == TX_REFER || tx->kind == TX_INFO;
+    Session *s = session_kind ? session(e, tx->owner) : NULL;
+    char fresh[40], unused[16];
+    unsigned cseq = cseq_of(tx->msg, unused, sizeof unused) + 1;
+    if (s && (tx->kind == TX_INVITE || tx->kind == TX_REINVITE))
+    {
+        char to[512];
+        header(msg, "To", "t", to, sizeof to);
+        send_ack(e, s, tx->branch + 7, to, s->invite_cseq);
+    }
+    if (tx->kind == TX_REGISTER || tx->kind == TX_UNREGISTER)
+        cseq = ++e->reg_cseq;
+    else if (s)
+        cseq = ++s->cseq;
+    token(fresh, sizeof fresh);
+    if (s && (tx->kind == TX_INVITE || tx->kind == TX_REINVITE))
+    {
+        s->invite_cseq = cseq;
+        copy(s->invite_branch, sizeof s->invite_branch, fresh);
+    }
+
+    char ha1[33], ha2[33], response[33], cnonce[20], credentials[1200];
+    bool use_qop = offers_auth(qop);
+    token(cnonce, sizeof cnonce);
+    md5_hex(ha1, "%s:%s:%s", e->auth, realm, e->password);
+    md5_hex(ha2, "%s:%s", method, uri);
+    if (use_qop)
+        md5_hex(response, "%s:%s:00000001:%s:auth:%s", ha1, nonce, cnonce, ha2);
+    else
+        md5_hex(response, "%s:%s:%s", ha1, nonce, ha2);
+    int len = snprintf(credentials, sizeof credentials,
+                       "Digest username=\"%s\", realm=\"%s\", nonce=\"%s\", uri=\"%s\", response=\"%s\", algorithm=MD5",
+                       e->auth, realm, nonce, uri, response);
+    if (use_qop)
+        len += snprintf(credentials + len, sizeof credentials - len, ", qop=auth, nc=00000001, cnonce=\"%s\"", cnonce);
+    if (opaque[0])
+        snprintf(credentials + len, sizeof credentials - len, ", opaque=\"%s\"", opaque);
+
+    /* The request is the one send_request wrote: Via first, then CSeq, Content-Length last. */
+    const char *old = tx->msg;
+    const char *branch = strstr(old, tx->branch);
+    const char *cseq_line = strstr(old, "\r\nCSeq: ");
+    const char *cseq_end = strstr(cseq_line + 2, "\r\n");
+    const char *length = strstr(old, "\r\nContent-Length: ");
+    size_t branch_len = strlen(tx->branch);
+    char *again = malloc(MSG_SIZE);
+    snprintf(again, MSG_SIZE, "%.*sz9hG4bK%s%.*s\r\nCSeq: %u %s%.*s\r\n%s: %s%s", (int)(branch - old), old, fresh,
+             (int)(cseq_line - branch - branch_len), branch + branch_len, cseq, method, (int)(length - cseq_end), cseq_end,
+             code == 401 ? "Authorization" : "Proxy-Authorization", credentials, length);
+    send_raw(e, &e->server, again, s ? s->id : -1);
+    free(tx->msg);
+    tx->msg = again;
+    snprintf(tx->branch, sizeof tx->branch, "z9hG4bK%s", fresh);
+    tx->authorized = true;
+    tx->provisional = false;
+    tx->interval = FIRST_RETRANSMIT_MS;
+    tx->next_ms = now_ms() + FIRST_RETRANSMIT_MS;
+    tx->deadline_ms = now_ms() + TIMEOUT_MS;
+    return true;
 }
 
 /* A response belongs to the request with its branch and CSeq method, as a CANCEL shares its
@@ -996,6 +1194,8 @@ static void handle_response(Engine *e, const char *msg)
             invite_provisional(e, tx, code, reason, msg);
             return;
         }
+        if ((code == 401 || code == 407) && !tx->authorized && authorize(e, tx, code, msg))
+            return;
         Tx done = *tx;
         tx->kind = TX_FREE;
         tx->msg = NULL;
@@ -1076,7 +1276,9 @@ static void handle_request(Engine *e, const char *msg, const struct sockaddr_in 
     }
     else if (strcmp(method, "ACK") == 0)
     {
-        if (s && s->state == ST_ANSWERED)
+        if (s && s->state == ST_ENDING)
+            send_bye(e, s);
+        else if (s && s->state == ST_ANSWERED)
         {
             s->state = ST_CONFIRMED;
             event(e, H_InviteConnected, s->id);
@@ -1141,10 +1343,14 @@ static void handle_message(Engine *e, const char *msg, const struct sockaddr_in 
         handle_request(e, msg, src);
 }
 
-/* Retransmits unanswered requests, gives up on them with a 408, and refreshes the registration. */
+/* Retransmits unanswered requests, gives up on them with a 408, sends the BYE of an ending session
+   whose ACK never came, and refreshes the registration. */
 static void timers(Engine *e)
 {
     long long now = now_ms();
+    for (int i = 0; i < MAX_SESSIONS; i++)
+        if (e->sessions[i].state == ST_ENDING && now >= e->sessions[i].bye_ms)
+            send_bye(e, &e->sessions[i]);
     for (int i = 0; i < MAX_TX; i++)
     {
         Tx *tx = &e->txs[i];
@@ -1300,8 +1506,8 @@ EXPORT int PortSIP_setLicenseKey(Engine *e, const char *key)
         return result_; \
     } while (0)
 
-static int set_user(Engine *e, const char *user, const char *display, const char *auth, const char *domain,
-                    const char *server, int port)
+static int set_user(Engine *e, const char *user, const char *display, const char *auth, const char *password,
+                    const char *domain, const char *server, int port)
 {
     struct addrinfo hints = {0}, *found = NULL;
     hints.ai_family = AF_INET;
@@ -1315,6 +1521,7 @@ static int set_user(Engine *e, const char *user, const char *display, const char
     copy(e->user, sizeof e->user, user);
     copy(e->display, sizeof e->display, display);
     copy(e->auth, sizeof e->auth, auth);
+    copy(e->password, sizeof e->password, password);
     copy(e->domain, sizeof e->domain, domain && domain[0] ? domain : server);
     if (strcmp(e->bind_ip, "0.0.0.0") == 0)
     {
@@ -1336,7 +1543,7 @@ EXPORT int PortSIP_setUser(Engine *e, const char *user, const char *display, con
                            const char *domain, const char *server, int port, const char *stun, int stun_port,
                            const char *outbound, int outbound_port)
 {
-    LOCKED(e, set_user(e, user, display, auth, domain, server, port));
+    LOCKED(e, set_user(e, user, display, auth, password, domain, server, port));
 }
 
 EXPORT void PortSIP_removeUser(Engine *e)
@@ -1488,19 +1695,16 @@ static int call(Engine *e, const char *callee, bool send_sdp)
         return ERR_ARGUMENT;
     Session *s = new_session(e, false);
     if (!s)
-        return ERR_STATE;
-    char uri[256], sdp[2048], branch[20];
+        return ERR_WRONG_STATE;
+    char uri[256];
     make_uri(e, callee, uri, sizeof uri);
     s->state = ST_CALLING;
+    s->offer = send_sdp;
     copy(s->target, sizeof s->target, uri);
     snprintf(s->remote_uri, sizeof s->remote_uri, "<%s>", uri);
     own_name_addr(e, s->local_uri, sizeof s->local_uri);
     new_call_id(e, s->call_id, sizeof s->call_id);
-    s->invite_cseq = s->cseq;
-    token(branch, sizeof branch);
-    snprintf(s->invite_branch, sizeof s->invite_branch, "%s", branch);
-    build_sdp(e, s->id, "sendrecv", e->codecs, e->ncodecs, sdp, sizeof sdp);
-    send_in_dialog(e, s, TX_INVITE, "INVITE", s->cseq, branch, NULL, NULL, "application/sdp", send_sdp ? sdp : NULL);
+    send_invite(e, s);
     return s->id;
 }
 
@@ -1516,7 +1720,7 @@ static int end_ringing(Engine *e, int id, int code, const char *extra)
     if (!s)
         return ERR_SESSION;
     if (s->state != ST_RINGING)
-        return ERR_STATE;
+        return ERR_WRONG_STATE;
     respond_invite(e, s, code, extra, NULL);
     free_session(s);
     return 0;
@@ -1542,7 +1746,8 @@ EXPORT int PortSIP_forwardCall(Engine *e, int id, const char *to)
     LOCKED(e, forward(e, id, to));
 }
 
-/* Cancels a call still ringing out, turns down one ringing in, and ends a live one with BYE. */
+/* Cancels a call still ringing out, turns down one ringing in, and ends a live one with BYE; an
+   answer not yet acknowledged gets its BYE once the ACK comes, so the BYE cannot overtake it. */
 static int hang_up(Engine *e, int id)
 {
     Session *s = session(e, id);
@@ -1561,11 +1766,15 @@ static int hang_up(Engine *e, int id)
         s->state = ST_CLOSING;
         return 0;
     }
+    case ST_ANSWERED:
+        s->state = ST_ENDING;
+        s->bye_ms = now_ms() + TIMEOUT_MS;
+        return 0;
     case ST_CLOSING:
+    case ST_ENDING:
         return 0;
     default:
-        send_in_dialog(e, s, TX_BYE, "BYE", ++s->cseq, NULL, NULL, NULL, NULL, NULL);
-        free_session(s);
+        send_bye(e, s);
         return 0;
     }
 }
@@ -1581,7 +1790,7 @@ static int answer(Engine *e, int id)
     if (!s)
         return ERR_SESSION;
     if (s->state != ST_RINGING)
-        return ERR_STATE;
+        return ERR_WRONG_STATE;
     char contact[300], sdp[2048];
     contact_header(e, contact, sizeof contact);
     build_answer_sdp(e, s->id, body_of(s->invite), sdp, sizeof sdp);
@@ -1598,7 +1807,7 @@ EXPORT int PortSIP_answerCall(Engine *e, int id, bool video)
 static Session *confirmed(Engine *e, int id, int *error)
 {
     Session *s = session(e, id);
-    *error = !s ? ERR_SESSION : s->state != ST_CONFIRMED ? ERR_STATE : 0;
+    *error = !s ? ERR_SESSION : s->state != ST_CONFIRMED ? ERR_WRONG_STATE : 0;
     return *error ? NULL : s;
 }
 
@@ -1679,11 +1888,16 @@ static int dtmf(Engine *e, int id, int code, int duration)
     Session *s = confirmed(e, id, &error);
     if (!s)
         return error;
+    size_t queued = strlen(s->dtmf);
     if (code < 0 || code > 15)
         return ERR_ARGUMENT;
-    char body[64];
-    snprintf(body, sizeof body, "Signal=%c\r\nDuration=%d\r\n", tones[code], duration);
-    send_in_dialog(e, s, TX_INFO, "INFO", ++s->cseq, NULL, NULL, NULL, "application/dtmf-relay", body);
+    if (queued + 1 == sizeof s->dtmf)
+        return ERR_WRONG_STATE;
+    s->dtmf[queued] = tones[code];
+    s->dtmf[queued + 1] = 0;
+    s->dtmf_duration = duration;
+    if (!pending(e, TX_INFO, s->id))
+        next_info(e, s);
     return 0;
 }
 
@@ -1716,7 +1930,7 @@ static int subscribe(Engine *e, const char *to, const char *event_name)
                          NULL, extra, NULL, NULL);
             return sub->id;
         }
-    return ERR_STATE;
+    return ERR_WRONG_STATE;
 }
 
 EXPORT int PortSIP_sendSubscription(Engine *e, const char *to, const char *event_name)

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Device.Sip.Client;
@@ -13,7 +15,8 @@ namespace Device.Sip.Tests.Support;
 /// <summary>
 /// The SIP server of a test, on 127.0.0.1: it answers REGISTER, OPTIONS, SUBSCRIBE and the
 /// device's in-dialog requests by itself, keeps every message it receives for the test to take,
-/// and sends what the test asks to the device's registered contact.
+/// and sends what the test asks to the device's registered contact. With an account it challenges
+/// every REGISTER that lacks that account's digest, as a registrar does.
 /// </summary>
 internal sealed class SipPeer : IDisposable
 {
@@ -42,6 +45,13 @@ internal sealed class SipPeer : IDisposable
     public int RegisterCode { get; set; } = 200;
 
     public bool AnswerOptions { get; set; } = true;
+
+    /// <summary>
+    /// The auth name and password a REGISTER must answer the challenge with; null takes any.
+    /// </summary>
+    public (string AuthName, string Password)? Account { get; set; }
+
+    public string Challenge { get; } = $"Digest realm=\"example.test\", nonce=\"{Guid.NewGuid():N}\", qop=\"auth,auth-int\", opaque=\"op1\", algorithm=MD5";
 
     /// <summary>
     /// Where the device said it can be reached, from its last REGISTER.
@@ -102,7 +112,32 @@ internal sealed class SipPeer : IDisposable
     }
 
     /// <summary>
-    /// Answers a request; from 101 on, the To of the answer carries the peer's tag.
+    /// Whether the request carries, in the header, the account's digest for the peer's challenge
+    /// and the request's own method and URI (RFC 2617, qop=auth).
+    /// </summary>
+    public bool Authorized(SipMessage request, string header = "Authorization")
+    {
+        var credentials = request.Headers[header];
+        if (credentials == null || Account is not var (authName, password))
+        {
+            return false;
+        }
+        static Dictionary<string, string> Parameters(string value) => Regex.Matches(value, "(\\w+)=(?:\"([^\"]*)\"|([^,\\s]*))")
+            .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value);
+        static string Md5(string text) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)));
+        var given = Parameters(credentials);
+        var asked = Parameters(Challenge);
+        var line = request.Prefix!.Split(' ');
+        var ha1 = Md5($"{authName}:{asked["realm"]}:{password}");
+        var ha2 = Md5($"{line[0]}:{line[1]}");
+        return given.GetValueOrDefault("username") == authName && given.GetValueOrDefault("uri") == line[1] &&
+               given.GetValueOrDefault("opaque") == asked["opaque"] && given.GetValueOrDefault("response") ==
+               Md5($"{ha1}:{asked["nonce"]}:{given.GetValueOrDefault("nc")}:{given.GetValueOrDefault("cnonce")}:auth:{ha2}");
+    }
+
+    /// <summary>
+    /// Answers a request; from 101 on, the To of the answer carries the peer's tag, and the peer's
+    /// contact is given unless the extra headers give one.
     /// </summary>
     public void Reply(SipMessage request, int code, string reason, string extra = "", string body = "")
     {
@@ -116,7 +151,7 @@ internal sealed class SipPeer : IDisposable
         Send(new IPEndPoint(IPAddress.Parse(sentBy[0]), int.Parse(sentBy[1])),
             $"SIP/2.0 {code} {reason}\r\nVia: {via}\r\nFrom: {request.From}\r\nTo: {to}\r\n" +
             $"Call-ID: {request.Headers["Call-ID"]}\r\nCSeq: {request.Headers["CSeq"]}\r\n" +
-            $"Contact: <sip:peer@127.0.0.1:{Port}>\r\nServer: TestPeer/1.0\r\n{extra}", body);
+            (extra.Contains("Contact:") ? "" : $"Contact: <sip:peer@127.0.0.1:{Port}>\r\n") + $"Server: TestPeer/1.0\r\n{extra}", body);
     }
 
     /// <summary>
@@ -185,7 +220,11 @@ internal sealed class SipPeer : IDisposable
             case "REGISTER":
                 Device = from;
                 DeviceUri = SipMessage.GetContact(message.Headers["Contact"]!).Address;
-                if (RegisterCode != 0)
+                if (Account != null && !Authorized(message))
+                {
+                    Reply(message, 401, "Unauthorized", $"WWW-Authenticate: {Challenge}\r\n");
+                }
+                else if (RegisterCode != 0)
                 {
                     Reply(message, RegisterCode, RegisterCode == 200 ? "OK" : "Refused");
                 }

@@ -24,7 +24,7 @@ namespace Device.Sip.Client
         /// <summary>
         /// A digit's position here is its DTMF event code.
         /// </summary>
-        private const string DtmfDigits = "0123456789*#";
+        private const string DtmfDigits = "0123456789*#ABCD";
 
         private readonly string _licenseKey;
         private PortSipClient _client;
@@ -197,12 +197,14 @@ namespace Device.Sip.Client
         }
 
         /// <summary>
-        /// Holds the call and calls the number; returns the new call's session id.
+        /// Calls the number, then holds the call, so a refused consult call leaves it as it was;
+        /// returns the new call's session id.
         /// </summary>
         public int TransferConsult(int sessionId, string number)
         {
+            var consult = Call(number, false);
             Hold(sessionId);
-            return Call(number, false);
+            return consult;
         }
 
         public void TransferComplete(int heldSessionId, int consultSessionId, string ownerTel)
