@@ -1111,23 +1111,20 @@ static bool authorize(Engine *e, Tx *tx, int code, const char *msg)
     const char *uri_start = tx->msg + strlen(method) + 1;
     trim_copy(uri, sizeof uri, uri_start, uri_start + strcspn(uri_start, " "));
 
-    bool session_kind = tx->kind == TX_INVITE || tx->kind == TX_REINVITE || tx->kind == TX_REFER || tx->kind == TX_INFO;
-    Session *s = session_kind ? session(e, tx->owner) : NULL;
+    bool invite = tx->kind == TX_INVITE || tx->kind == TX_REINVITE;
+    Session *s = invite || tx->kind == TX_REFER || tx->kind == TX_INFO ? session(e, tx->owner) : NULL;
     char fresh[40], unused[16];
     unsigned cseq = cseq_of(tx->msg, unused, sizeof unused) + 1;
-    if (s && (tx->kind == TX_INVITE || tx->kind == TX_REINVITE))
-    {
-        char to[512];
-        header(msg, "To", "t", to, sizeof to);
-        send_ack(e, s, tx->branch + 7, to, s->invite_cseq);
-    }
     if (tx->kind == TX_REGISTER || tx->kind == TX_UNREGISTER)
         cseq = ++e->reg_cseq;
     else if (s)
         cseq = ++s->cseq;
     token(fresh, sizeof fresh);
-    if (s && (tx->kind == TX_INVITE || tx->kind == TX_REINVITE))
+    if (s && invite)
     {
+        char to[512];
+        header(msg, "To", "t", to, sizeof to);
+        send_ack(e, s, tx->branch + 7, to, s->invite_cseq);
         s->invite_cseq = cseq;
         copy(s->invite_branch, sizeof s->invite_branch, fresh);
     }
