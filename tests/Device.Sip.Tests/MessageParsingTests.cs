@@ -25,23 +25,30 @@ public class MessageParsingTests
     }
 
     [Fact]
-    public void Multipart_body_is_split_on_the_boundary_and_its_dialog_info_read()
+    public void Multipart_body_is_split_on_the_boundary_and_its_dialog_info_and_resource_list_read()
     {
-        const string dialog = "<?xml version=\"1.0\"?>\r\n<dialog-info xmlns=\"urn:ietf:params:xml:ns:dialog-info\" version=\"3\" " +
+        const string list = "<list xmlns=\"urn:ietf:params:xml:ns:rlmi\" uri=\"sip:blf@example.test\" version=\"300\" " +
+                            "fullState=\"false\"><resource uri=\"sip:202@example.test\"><name>Bob</name>" +
+                            "<instance id=\"i1\" state=\"active\" cid=\"d1@x\"/></resource></list>";
+        const string dialog = "<?xml version=\"1.0\"?>\r\n<dialog-info xmlns=\"urn:ietf:params:xml:ns:dialog-info\" version=\"256\" " +
                               "state=\"full\" entity=\"sip:202@example.test\"><dialog id=\"d1\" direction=\"recipient\">" +
                               "<state>early</state><local><identity display=\"Bob\">sip:202@example.test</identity>" +
                               "<identity>num=202;did=5550202</identity></local><remote><identity display=\"Carol\">" +
                               "sip:303@example.test</identity></remote></dialog></dialog-info>";
         var message = new SipMessage("NOTIFY sip:alice@127.0.0.1 SIP/2.0\r\nFrom: <sip:202@example.test>;tag=1\r\n" +
                                      "Content-Type: multipart/related;boundary=UniqueBroadWorksBoundary\r\n\r\n" +
+                                     "--UniqueBroadWorksBoundary\r\nContent-Type: application/rlmi+xml\r\n\r\n" + list + "\r\n" +
                                      "--UniqueBroadWorksBoundary\r\nContent-Type: application/dialog-info+xml\r\nContent-ID: <d1@x>\r\n\r\n" +
                                      dialog + "\r\n--UniqueBroadWorksBoundary--\r\n");
 
-        var extra = Assert.Single(message.Extras);
+        Assert.Equal(2, message.Extras.Count);
+        var resources = Assert.IsType<list>(message.Extras[0].Content);
+        var extra = message.Extras[1];
         var info = Assert.IsType<dialoginfo>(extra.Content);
         Assert.Equal("", message.Body);
         Assert.Equal(("application/dialog-info+xml", "<d1@x>"), (extra.ContentType, extra.ContentId));
-        Assert.Equal((3, "sip:202@example.test", "early", "recipient"), (info.version, info.entity, info.dialog.state, info.dialog.direction));
+        Assert.Equal((300u, "sip:202@example.test", "active"), (resources.version, resources.resource[0].uri, resources.resource[0].instance.state));
+        Assert.Equal((256u, "sip:202@example.test", "early", "recipient"), (info.version, info.entity, info.dialog.state, info.dialog.direction));
         Assert.Equal(new[] { "sip:202@example.test", "num=202;did=5550202" }, new[] { info.dialog.local[0].Value, info.dialog.local[1].Value });
         Assert.Equal(("Carol", "sip:303@example.test"), (info.dialog.remote.identity.display, info.dialog.remote.identity.Value));
     }

@@ -86,6 +86,8 @@ public class PeerTests
         Assert.Equal(HookState.Calling, lisa.Info["hookState"]);
         Notify(peer, Lisa, DialogInfo(Lisa, 10, "confirmed", remote: "<identity display=\"Private\">sip:303@example.test</identity>"));
         await Until(lisa, HookState.NotDisturb);
+        Notify(peer, Lisa, DialogInfo(Lisa, 300, "terminated"));
+        await Until(lisa, HookState.Available);
         await device.Unload(false);
     }
 
@@ -107,6 +109,9 @@ public class PeerTests
         await device.Unload(false);
     }
 
+    /// <summary>
+    /// Each line state reaches the peer through the BLF path as it does through a plain NOTIFY.
+    /// </summary>
     [Fact]
     public async Task Multipart_notify_updates_the_peer_and_makes_it_fetchable()
     {
@@ -114,13 +119,19 @@ public class PeerTests
         using var peer = new SipPeer();
         var device = await Host.Load(peer);
         var lisa = await Monitor(device, peer, Lisa);
-        var part = DialogInfo("blf@example.test", 1, "early", "recipient",
-            local: $"<local><identity display=\"Lisa\">sip:{Lisa}</identity><identity>num=202;did=5550202</identity></local>");
+        var local = $"<local><identity display=\"Lisa\">sip:{Lisa}</identity><identity>num=202;did=5550202</identity></local>";
 
-        Notify(peer, "blf@example.test", "--UniqueBroadWorksBoundary\r\nContent-Type: application/dialog-info+xml\r\n\r\n" +
-                                         part + "\r\n--UniqueBroadWorksBoundary--\r\n", "multipart/related;boundary=UniqueBroadWorksBoundary");
-
-        await Until(lisa, HookState.Calling);
+        foreach (var (state, direction, expected) in new[]
+                 {
+                     ("early", "recipient", HookState.Calling), ("proceeding", "initiator", HookState.Dialing),
+                     ("confirmed", "initiator", HookState.Calling)
+                 })
+        {
+            Notify(peer, "blf@example.test", "--UniqueBroadWorksBoundary\r\nContent-Type: application/dialog-info+xml\r\n\r\n" +
+                                             DialogInfo("blf@example.test", 1, state, direction, local: local) +
+                                             "\r\n--UniqueBroadWorksBoundary--\r\n", "multipart/related;boundary=UniqueBroadWorksBoundary");
+            await Until(lisa, expected);
+        }
         var fetched = Assert.Single(await Peers(device).FetchPeers());
         Assert.Same(fetched, await Peers(device).FetchPeerById(Lisa));
         Assert.Equal(("5550202", "Lisa", "202"), (fetched.Owner.Tel, fetched.Owner.DisplayName, fetched.Owner.Info.InternalInfo.Ddi));

@@ -88,15 +88,15 @@ public class SignInTests
     }
 
     [Fact]
-    public async Task User_profile_takes_the_extension_and_joins_the_country_codes()
+    public async Task User_profile_takes_the_extension_and_dials_it_out_behind_the_country_code()
     {
         var countryPhoneCode = CustomSettings.CountryPhoneCode;
-        CustomSettings.CountryPhoneCode = "+";
+        CustomSettings.CountryPhoneCode = "+49";
         try
         {
             var user = await new SipProvider().GetUserProfile(Credentials("bob@example.test"));
 
-            Assert.Equal(("bob@example.test", "202", "+44"), (user.UserId, user.InternalTel, user.ExternalTel));
+            Assert.Equal(("bob@example.test", "202", "+49202"), (user.UserId, user.InternalTel, user.ExternalTel));
         }
         finally
         {

@@ -637,7 +637,7 @@ namespace Device.Sip
                 {
                     if (_networkInfo != null && _networkInfo.GetIpAddressFromInterface() != client.SourceIp)
                     {
-                        client.Unload();
+                        await TryDisposeClient(client);
                         reloaded = true;
                     }
                     else

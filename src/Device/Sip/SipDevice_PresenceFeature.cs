@@ -34,10 +34,10 @@ namespace Device.Sip
                 new ConcurrentDictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
             /// <summary>
-            /// Filled from a callback thread while other threads read it; it is a plain List, not a
-            /// concurrent collection.
+            /// Filled from a callback thread while other threads read it, so it is a concurrent
+            /// map like the three above; only its keys are used.
             /// </summary>
-            private readonly List<string> subscribedNumbers = new List<string>();
+            private readonly ConcurrentDictionary<string, bool> subscribedNumbers = new ConcurrentDictionary<string, bool>();
 
             public PeerFeature2(SipDevice device) : base(device)
             {
@@ -117,10 +117,7 @@ namespace Device.Sip
             public void OnSubscribeNotify(SipMessage message)
             {
                 var targetUri = message.ToContact.Address;
-                if (!subscribedNumbers.Contains(targetUri))
-                {
-                    subscribedNumbers.Add(targetUri);
-                }
+                subscribedNumbers.TryAdd(targetUri, true);
             }
 
             /// <summary>
@@ -139,7 +136,7 @@ namespace Device.Sip
                 if (content.TryDeserialize(out dialoginfo parsed4))
                 {
                     var nativeId = message.FromContact.Address;
-                    if (!subscribedNumbers.Contains(nativeId))
+                    if (!subscribedNumbers.ContainsKey(nativeId))
                     {
                         return;
                     }
@@ -256,8 +253,8 @@ namespace Device.Sip
 
             /// <summary>
             /// Expects at least two local entries: the first holds the peer URI and name, the
-            /// second holds "num=...;did=..." details. Unlike HandleDialoginfo, "confirmed" and
-            /// "proceeding" show as offline here.
+            /// second holds "num=...;did=..." details. States map to hook states as in
+            /// HandleDialoginfo.
             /// </summary>
             private void HandleBLFXml(dialoginfo dialog)
             {
@@ -272,8 +269,10 @@ namespace Device.Sip
 
                 var hs = dialog.dialog.state.ToLower() switch
                 {
+                    "confirmed" => HookState.Calling,
                     "terminated" => HookState.Available,
                     "early" => isIncomingCall ? HookState.Calling : HookState.Dialing,
+                    "proceeding" => isIncomingCall ? HookState.Calling : HookState.Dialing,
                     "trying" => HookState.Dialing,
                     _ => HookState.Offline
                 };

@@ -37,7 +37,7 @@ public class SipProvider : IPolicyProvider
             Name = credentials.Username,
             UserId = credentials.Username,
             InternalTel = credentials.Extension,
-            ExternalTel = CustomSettings.CountryPhoneCode + credentials.CountryPhoneCode
+            ExternalTel = CustomSettings.CountryPhoneCode + credentials.Extension
         });
     }
 

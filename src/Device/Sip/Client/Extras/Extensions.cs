@@ -17,9 +17,10 @@ namespace Device.Sip.Client.Extras
         private string uriField;
 
         /// <summary>
-        /// Held as a byte, so a version above 255 fails to deserialize and Content stays null.
+        /// An unsigned int, as the version counter keeps rising for as long as the subscription
+        /// lives.
         /// </summary>
-        private byte versionField;
+        private uint versionField;
 
         private bool fullStateField;
 
@@ -41,7 +42,7 @@ namespace Device.Sip.Client.Extras
         }
 
         [XmlAttribute]
-        public byte version
+        public uint version
         {
             get { return this.versionField; }
             set { this.versionField = value; }
@@ -178,9 +179,10 @@ namespace Device.Sip.Client.Extras
         private dialoginfoDialog dialogField;
 
         /// <summary>
-        /// A byte, so versions above 255 cannot be deserialized.
+        /// An unsigned int, as the version counter keeps rising for as long as the subscription
+        /// lives.
         /// </summary>
-        private byte versionField;
+        private uint versionField;
 
         private string stateField;
 
@@ -203,7 +205,7 @@ namespace Device.Sip.Client.Extras
         }
 
         [XmlAttribute()]
-        public byte version
+        public uint version
         {
             get
             {
