@@ -10,7 +10,7 @@ namespace CallControl
         /// The delegates are built here, before Initialize, so that RegisterCallbacks and the
         /// stream-callback methods never hand the native side a null delegate.
         /// </summary>
-        public PortSipClient(b callbackEvents)
+        public PortSipClient(ISipCallbackEvents callbackEvents)
         {
             // Both handles start at zero; every public method checks them to tell "not set up"
             // from "ready".
@@ -25,7 +25,7 @@ namespace CallControl
         /// Receives every forwarded engine event; the return value of each handler is passed back
         /// to the engine unchanged.
         /// </summary>
-        private b events;
+        private ISipCallbackEvents events;
         /// <summary>
         /// Each delegate is kept in a field for the life of this object. The native side holds only
         /// a function pointer, so a delegate that was only a local could be garbage-collected while

@@ -14,7 +14,7 @@ namespace Device.Sip.Client
     /// One SIP account on the engine: Load sets the engine up and registers, the actions drive its
     /// calls by session id, and the engine's events come back as .NET events.
     /// </summary>
-    public class SipClient : b
+    public class SipClient : ISipCallbackEvents
     {
         private const int MaxCallLines = 8;
         private const int UnregisterWaitMilliseconds = 1000;
@@ -335,33 +335,33 @@ namespace Device.Sip.Client
 
         #region Engine events
 
-        int b.onRegisterSuccess(string statusText, int statusCode, StringBuilder sipMessage)
+        int ISipCallbackEvents.onRegisterSuccess(string statusText, int statusCode, StringBuilder sipMessage)
         {
             Raise(RegisterSuccess, () => new RegisterEventArgs(statusText, statusCode, sipMessage));
             _registration?.TrySetResult(0);
             return 0;
         }
 
-        int b.onRegisterFailure(string statusText, int statusCode, StringBuilder sipMessage)
+        int ISipCallbackEvents.onRegisterFailure(string statusText, int statusCode, StringBuilder sipMessage)
         {
             Raise(RegisterFailure, () => new RegisterEventArgs(statusText, statusCode, sipMessage));
             _registration?.TrySetResult(statusCode);
             return 0;
         }
 
-        int b.onInviteIncoming(int sessionId, string callerDisplayName, string caller, string calleeDisplayName, string callee, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo, StringBuilder sipMessage)
+        int ISipCallbackEvents.onInviteIncoming(int sessionId, string callerDisplayName, string caller, string calleeDisplayName, string callee, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo, StringBuilder sipMessage)
         {
             Raise(InviteIncoming, () => Invite(sessionId, callerDisplayName, caller, calleeDisplayName, callee, audioCodecs, videoCodecs, existsAudio, existsVideo, sipMessage));
             return 0;
         }
 
-        int b.onInviteTrying(int sessionId)
+        int ISipCallbackEvents.onInviteTrying(int sessionId)
         {
             Raise(InviteTrying, () => new InviteTryingEventArgs { SessionId = sessionId });
             return 0;
         }
 
-        int b.onInviteSessionProgress(int sessionId, string audioCodecs, string videoCodecs, bool existsEarlyMedia, bool existsAudio, bool existsVideo, StringBuilder sipMessage)
+        int ISipCallbackEvents.onInviteSessionProgress(int sessionId, string audioCodecs, string videoCodecs, bool existsEarlyMedia, bool existsAudio, bool existsVideo, StringBuilder sipMessage)
         {
             Raise(InviteSessionProgress, () =>
             {
@@ -372,89 +372,89 @@ namespace Device.Sip.Client
             return 0;
         }
 
-        int b.onInviteRinging(int sessionId, string statusText, int statusCode, StringBuilder sipMessage)
+        int ISipCallbackEvents.onInviteRinging(int sessionId, string statusText, int statusCode, StringBuilder sipMessage)
         {
             Raise(InviteRinging, () => new InviteRingingEventArgs { SessionId = sessionId, StatusText = statusText, StatusCode = statusCode, SipMessage = sipMessage });
             return 0;
         }
 
-        int b.onInviteAnswered(int sessionId, string callerDisplayName, string caller, string calleeDisplayName, string callee, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo, StringBuilder sipMessage)
+        int ISipCallbackEvents.onInviteAnswered(int sessionId, string callerDisplayName, string caller, string calleeDisplayName, string callee, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo, StringBuilder sipMessage)
         {
             Raise(InviteAnswered, () => Invite(sessionId, callerDisplayName, caller, calleeDisplayName, callee, audioCodecs, videoCodecs, existsAudio, existsVideo, sipMessage));
             return 0;
         }
 
-        int b.onInviteFailure(int sessionId, string callerDisplayName, string caller, string calleeDisplayName, string callee, string reason, int code, StringBuilder sipMessage)
+        int ISipCallbackEvents.onInviteFailure(int sessionId, string callerDisplayName, string caller, string calleeDisplayName, string callee, string reason, int code, StringBuilder sipMessage)
         {
             Raise(InviteFailure, () => new InviteFailureEventArgs { SessionId = sessionId, Reason = reason, StatusCode = code, SipMessage = sipMessage });
             return 0;
         }
 
-        int b.onInviteUpdated(int sessionId, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo, bool existsScreen, StringBuilder sipMessage)
+        int ISipCallbackEvents.onInviteUpdated(int sessionId, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo, bool existsScreen, StringBuilder sipMessage)
         {
             Raise(InviteUpdated, () => Invite(sessionId, null, null, null, null, audioCodecs, videoCodecs, existsAudio, existsVideo, sipMessage));
             return 0;
         }
 
-        int b.onInviteConnected(int sessionId)
+        int ISipCallbackEvents.onInviteConnected(int sessionId)
         {
             Raise(InviteConnected, () => new InviteConnectedEventArgs { SessionId = sessionId });
             return 0;
         }
 
-        int b.onInviteClosed(int sessionId)
+        int ISipCallbackEvents.onInviteClosed(int sessionId)
         {
             Raise(InviteClosed, () => new InviteClosedEventArgs { SessionId = sessionId });
             return 0;
         }
 
-        int b.onReceivedSignaling(int sessionId, StringBuilder signaling)
+        int ISipCallbackEvents.onReceivedSignaling(int sessionId, StringBuilder signaling)
         {
             LastPacketTime = DateTime.UtcNow;
             Raise(ReceivedSignaling, () => new SignalingEventArgs { SessionId = sessionId, Signaling = signaling.ToString() });
             return 0;
         }
 
-        int b.onSendingSignaling(int sessionId, StringBuilder signaling)
+        int ISipCallbackEvents.onSendingSignaling(int sessionId, StringBuilder signaling)
         {
             Raise(SendingSignaling, () => new SignalingEventArgs { SessionId = sessionId, Signaling = signaling.ToString() });
             return 0;
         }
 
-        int b.onInviteBeginingForward(string forwardTo) => 0;
-        int b.onDialogStateUpdated(string blfMonitoredUri, string blfDialogState, string blfDialogId, string blfDialogDirection) => 0;
-        int b.onRemoteHold(int sessionId) => 0;
-        int b.onRemoteUnHold(int sessionId, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo) => 0;
-        int b.onReceivedRefer(int sessionId, int referId, string to, string from, StringBuilder referSipMessage) => 0;
-        int b.onReferAccepted(int sessionId) => 0;
-        int b.onReferRejected(int sessionId, string reason, int code) => 0;
-        int b.onTransferTrying(int sessionId) => 0;
-        int b.onTransferRinging(int sessionId) => 0;
-        int b.onACTVTransferSuccess(int sessionId) => 0;
-        int b.onACTVTransferFailure(int sessionId, string reason, int code) => 0;
-        int b.onWaitingVoiceMessage(string messageAccount, int urgentNewMessageCount, int urgentOldMessageCount, int newMessageCount, int oldMessageCount) => 0;
-        int b.onWaitingFaxMessage(string messageAccount, int urgentNewMessageCount, int urgentOldMessageCount, int newMessageCount, int oldMessageCount) => 0;
-        int b.onRecvDtmfTone(int sessionId, int tone) => 0;
-        int b.onRecvOptions(StringBuilder optionsMessage) => 0;
-        int b.onRecvInfo(StringBuilder infoMessage) => 0;
-        int b.onRecvNotifyOfSubscription(int subscribeId, StringBuilder notifyMessage, byte[] messageData, int messageDataLength) => 0;
-        int b.onSubscriptionFailure(int subscribeId, int statusCode) => 0;
-        int b.onSubscriptionTerminated(int subscribeId) => 0;
-        int b.onPresenceRecvSubscribe(int subscribeId, string fromDisplayName, string from, string subject) => 0;
-        int b.onPresenceOnline(string fromDisplayName, string from, string stateText) => 0;
-        int b.onPresenceOffline(string fromDisplayName, string from) => 0;
-        int b.onRecvMessage(int sessionId, string mimeType, string subMimeType, byte[] messageData, int messageDataLength) => 0;
-        int b.onRecvOutOfDialogMessage(string fromDisplayName, string from, string toDisplayName, string to, string mimeType, string subMimeType, byte[] messageData, int messageDataLength) => 0;
-        int b.onSendMessageSuccess(int sessionId, int messageId) => 0;
-        int b.onSendMessageFailure(int sessionId, int messageId, string reason, int code) => 0;
-        int b.onSendOutOfDialogMessageSuccess(int messageId, string fromDisplayName, string from, string toDisplayName, string to) => 0;
-        int b.onSendOutOfDialogMessageFailure(int messageId, string fromDisplayName, string from, string toDisplayName, string to, string reason, int code) => 0;
-        int b.onPlayFileFinished(int sessionId, string fileName) => 0;
-        int b.onStatistics(int sessionId, string statistics) => 0;
-        int b.onRTPPacketCallback(nint callbackObject, int sessionId, int mediaType, int direction, byte[] rtpPacket, int packetSize) => 0;
-        int b.onAudioRawCallback(nint callbackObject, int sessionId, int callbackType, byte[] data, int dataLength, int samplingFreqHz) => 0;
-        int b.onVideoRawCallback(nint callbackObject, int sessionId, int callbackType, int width, int height, byte[] data, int dataLength) => 0;
-        int b.onScreenRawCallback(nint callbackObject, int sessionId, int callbackType, int width, int height, byte[] data, int dataLength) => 0;
+        int ISipCallbackEvents.onInviteBeginingForward(string forwardTo) => 0;
+        int ISipCallbackEvents.onDialogStateUpdated(string blfMonitoredUri, string blfDialogState, string blfDialogId, string blfDialogDirection) => 0;
+        int ISipCallbackEvents.onRemoteHold(int sessionId) => 0;
+        int ISipCallbackEvents.onRemoteUnHold(int sessionId, string audioCodecs, string videoCodecs, bool existsAudio, bool existsVideo) => 0;
+        int ISipCallbackEvents.onReceivedRefer(int sessionId, int referId, string to, string from, StringBuilder referSipMessage) => 0;
+        int ISipCallbackEvents.onReferAccepted(int sessionId) => 0;
+        int ISipCallbackEvents.onReferRejected(int sessionId, string reason, int code) => 0;
+        int ISipCallbackEvents.onTransferTrying(int sessionId) => 0;
+        int ISipCallbackEvents.onTransferRinging(int sessionId) => 0;
+        int ISipCallbackEvents.onACTVTransferSuccess(int sessionId) => 0;
+        int ISipCallbackEvents.onACTVTransferFailure(int sessionId, string reason, int code) => 0;
+        int ISipCallbackEvents.onWaitingVoiceMessage(string messageAccount, int urgentNewMessageCount, int urgentOldMessageCount, int newMessageCount, int oldMessageCount) => 0;
+        int ISipCallbackEvents.onWaitingFaxMessage(string messageAccount, int urgentNewMessageCount, int urgentOldMessageCount, int newMessageCount, int oldMessageCount) => 0;
+        int ISipCallbackEvents.onRecvDtmfTone(int sessionId, int tone) => 0;
+        int ISipCallbackEvents.onRecvOptions(StringBuilder optionsMessage) => 0;
+        int ISipCallbackEvents.onRecvInfo(StringBuilder infoMessage) => 0;
+        int ISipCallbackEvents.onRecvNotifyOfSubscription(int subscribeId, StringBuilder notifyMessage, byte[] messageData, int messageDataLength) => 0;
+        int ISipCallbackEvents.onSubscriptionFailure(int subscribeId, int statusCode) => 0;
+        int ISipCallbackEvents.onSubscriptionTerminated(int subscribeId) => 0;
+        int ISipCallbackEvents.onPresenceRecvSubscribe(int subscribeId, string fromDisplayName, string from, string subject) => 0;
+        int ISipCallbackEvents.onPresenceOnline(string fromDisplayName, string from, string stateText) => 0;
+        int ISipCallbackEvents.onPresenceOffline(string fromDisplayName, string from) => 0;
+        int ISipCallbackEvents.onRecvMessage(int sessionId, string mimeType, string subMimeType, byte[] messageData, int messageDataLength) => 0;
+        int ISipCallbackEvents.onRecvOutOfDialogMessage(string fromDisplayName, string from, string toDisplayName, string to, string mimeType, string subMimeType, byte[] messageData, int messageDataLength) => 0;
+        int ISipCallbackEvents.onSendMessageSuccess(int sessionId, int messageId) => 0;
+        int ISipCallbackEvents.onSendMessageFailure(int sessionId, int messageId, string reason, int code) => 0;
+        int ISipCallbackEvents.onSendOutOfDialogMessageSuccess(int messageId, string fromDisplayName, string from, string toDisplayName, string to) => 0;
+        int ISipCallbackEvents.onSendOutOfDialogMessageFailure(int messageId, string fromDisplayName, string from, string toDisplayName, string to, string reason, int code) => 0;
+        int ISipCallbackEvents.onPlayFileFinished(int sessionId, string fileName) => 0;
+        int ISipCallbackEvents.onStatistics(int sessionId, string statistics) => 0;
+        int ISipCallbackEvents.onRTPPacketCallback(nint callbackObject, int sessionId, int mediaType, int direction, byte[] rtpPacket, int packetSize) => 0;
+        int ISipCallbackEvents.onAudioRawCallback(nint callbackObject, int sessionId, int callbackType, byte[] data, int dataLength, int samplingFreqHz) => 0;
+        int ISipCallbackEvents.onVideoRawCallback(nint callbackObject, int sessionId, int callbackType, int width, int height, byte[] data, int dataLength) => 0;
+        int ISipCallbackEvents.onScreenRawCallback(nint callbackObject, int sessionId, int callbackType, int width, int height, byte[] data, int dataLength) => 0;
 
         #endregion
     }

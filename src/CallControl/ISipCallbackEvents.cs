@@ -4,7 +4,7 @@ namespace CallControl
     /// Receives every engine event PortSipClient forwards; each method's result is handed back to
     /// the engine as the callback's result.
     /// </summary>
-    internal interface b
+    internal interface ISipCallbackEvents
     {
         int onRegisterSuccess(string statusText, int statusCode, System.Text.StringBuilder sipMessage);
         int onRegisterFailure(string statusText, int statusCode, System.Text.StringBuilder sipMessage);
