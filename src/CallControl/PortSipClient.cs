@@ -119,7 +119,7 @@ namespace CallControl
         /// created with this dispatcher, so call DestroySession first. The handle is zeroed so a
         /// repeated call does nothing.
         /// </summary>
-        public void DestroyEngine()
+        public void ReleaseDispatcher()
         {
             if (callbackDispatcher == System.IntPtr.Zero)
             {
@@ -131,8 +131,8 @@ namespace CallControl
 
         /// <summary>
         /// Wires each event delegate into the dispatcher. The RTP, audio, video and screen stream
-        /// delegates are not set here; they are passed per session by SetAudioPorts, SetDirection,
-        /// SetCallDirection and SetHoldDirection.
+        /// delegates are not set here; they are passed per session by EnableRtpCallback,
+        /// EnableAudioStreamCallback, EnableVideoStreamCallback and EnableScreenStreamCallback.
         /// </summary>
         private void RegisterCallbacks()
         {
@@ -236,7 +236,7 @@ namespace CallControl
         /// <summary>
         /// Needs no session. Returns the count from PortSIP_getNICNums.
         /// </summary>
-        public int GetLastError()
+        public int GetNicNums()
         {
             return SipNative.PortSIP_getNICNums();
         }
@@ -245,14 +245,14 @@ namespace CallControl
         /// Needs no session. It fills buffer with the local IP address at index, writing at most
         /// bufferSize characters, so the StringBuilder's capacity must be at least bufferSize.
         /// </summary>
-        public int GetErrorText(int index, System.Text.StringBuilder buffer, int bufferSize)
+        public int GetLocalIpAddress(int index, System.Text.StringBuilder buffer, int bufferSize)
         {
             return SipNative.PortSIP_getLocalIpAddress(index, buffer, bufferSize);
         }
 
         /// <summary>
         /// Passes the account data to PortSIP_setUser. This must be called on a live session before
-        /// SetCodecOption, which calls PortSIP_registerServer.
+        /// RegisterServer, which calls PortSIP_registerServer.
         /// </summary>
         public int ConfigureAccount(string userName, string displayName, string authName, string password, string userDomain, string sipServer, int sipServerPort, string stunServer, int stunServerPort, string outboundServer, int outboundServerPort)
         {
@@ -267,7 +267,7 @@ namespace CallControl
         /// Calls PortSIP_removeUser. It keeps sdkLib set, so the session can still be reconfigured
         /// afterwards.
         /// </summary>
-        public void CloseSession()
+        public void RemoveUser()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -276,7 +276,7 @@ namespace CallControl
             SipNative.PortSIP_removeUser(sdkLib);
         }
 
-        public int SetLocalAddress(string displayName)
+        public int SetDisplayName(string displayName)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -285,7 +285,7 @@ namespace CallControl
             return SipNative.PortSIP_setDisplayName(sdkLib, displayName);
         }
 
-        public int SetLicense(string instanceId)
+        public int SetInstanceId(string instanceId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -298,7 +298,7 @@ namespace CallControl
         /// Calls PortSIP_registerServer with the expiry and retry count. The result arrives later
         /// through OnRegisterSuccess or OnRegisterFailure.
         /// </summary>
-        public int SetCodecOption(int expires, int retryTimes)
+        public int RegisterServer(int expires, int retryTimes)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -310,7 +310,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_unRegisterServer and waits up to waitMilliseconds.
         /// </summary>
-        public int SetMaxCalls(int waitMilliseconds)
+        public int UnregisterServer(int waitMilliseconds)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -322,7 +322,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableRport.
         /// </summary>
-        public int EnableStun(bool enable)
+        public int EnableRport(bool enable)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -334,7 +334,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableEarlyMedia.
         /// </summary>
-        public int EnableKeepAlive(bool enable)
+        public int EnableEarlyMedia(bool enable)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -346,7 +346,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setReliableProvisional with mode.
         /// </summary>
-        public int SetRtpPort(int mode)
+        public int SetReliableProvisional(int mode)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -358,7 +358,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enable3GppTags.
         /// </summary>
-        public int SetDebug(bool enable)
+        public int Enable3GppTags(bool enable)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -370,7 +370,7 @@ namespace CallControl
         /// <summary>
         /// Controls whether OnSendingSignaling and OnReceivedSignaling are raised at all.
         /// </summary>
-        public void SetCallHold(bool enableSendingSignaling, bool enableReceivedSignaling)
+        public void EnableCallbackSignaling(bool enableSendingSignaling, bool enableReceivedSignaling)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -383,7 +383,7 @@ namespace CallControl
         /// Turns on per-session RTP packet callbacks. They are delivered through rtpCallback on
         /// this object's dispatcher, so Initialize must have succeeded first.
         /// </summary>
-        public int SetAudioPorts(int sessionId, int mediaType, int mode)
+        public int EnableRtpCallback(int sessionId, int mediaType, int mode)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -414,7 +414,7 @@ namespace CallControl
         /// With no session this returns true. Otherwise it returns whether the audio codec list is
         /// empty.
         /// </summary>
-        public bool IsRunning()
+        public bool IsAudioCodecEmpty()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -427,7 +427,7 @@ namespace CallControl
         /// With no session this returns true. Otherwise it returns whether the video codec list is
         /// empty.
         /// </summary>
-        public bool IsSessionActive()
+        public bool IsVideoCodecEmpty()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -457,7 +457,7 @@ namespace CallControl
         /// <summary>
         /// Clears audio codecs only.
         /// </summary>
-        public void ClearCodecs()
+        public void ClearAudioCodec()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -469,7 +469,7 @@ namespace CallControl
         /// <summary>
         /// Clears video codecs only.
         /// </summary>
-        public void ResetState()
+        public void ClearVideoCodec()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -512,7 +512,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setRtpPortRange with the minimum and maximum RTP ports.
         /// </summary>
-        public int SetSessionLimit(int minimumRtpPort, int maximumRtpPort)
+        public int SetRtpPortRange(int minimumRtpPort, int maximumRtpPort)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -524,7 +524,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableCallForward. forBusyOnly limits forwarding to when the line is busy.
         /// </summary>
-        public int SetAuthInfo(bool forBusyOnly, string forwardTo)
+        public int EnableCallForward(bool forBusyOnly, string forwardTo)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -536,7 +536,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_disableCallForward.
         /// </summary>
-        public int GetState()
+        public int DisableCallForward()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -548,7 +548,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableSessionTimer with the timer in seconds and the refresh mode.
         /// </summary>
-        public int SetRefreshMode(int timerSeconds, PortSIP.SESSION_REFRESH_MODE refreshMode)
+        public int EnableSessionTimer(int timerSeconds, PortSIP.SESSION_REFRESH_MODE refreshMode)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -560,7 +560,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_disableSessionTimer.
         /// </summary>
-        public int GetMode()
+        public int DisableSessionTimer()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -572,7 +572,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setDoNotDisturb.
         /// </summary>
-        public void SetTls(bool state)
+        public void SetDoNotDisturb(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -585,7 +585,7 @@ namespace CallControl
         /// Calls PortSIP_enableAutoCheckMwi. The results arrive through OnWaitingVoiceMessage and
         /// OnWaitingFaxMessage.
         /// </summary>
-        public int SetReliable(bool enable)
+        public int EnableAutoCheckMwi(bool enable)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -597,7 +597,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setRtpKeepAlive.
         /// </summary>
-        public int SetBandwidth(bool enable, int keepAlivePayloadType, int deltaTransmitTimeMs)
+        public int SetRtpKeepAlive(bool enable, int keepAlivePayloadType, int deltaTransmitTimeMs)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -609,7 +609,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setKeepAliveTime.
         /// </summary>
-        public int SetMaxPacket(int keepAliveTime)
+        public int SetKeepAliveTime(int keepAliveTime)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -622,7 +622,7 @@ namespace CallControl
         /// Reads one header from the raw message into headerValue, writing at most
         /// headerValueLength characters.
         /// </summary>
-        public int GetSessionInfo(string sipMessage, string headerName, System.Text.StringBuilder headerValue, int headerValueLength)
+        public int GetSipMessageHeaderValue(string sipMessage, string headerName, System.Text.StringBuilder headerValue, int headerValueLength)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -632,10 +632,10 @@ namespace CallControl
         }
 
         /// <summary>
-        /// Adds a header to outgoing messages. The returned id is what SetExpire needs to remove it
-        /// again.
+        /// Adds a header to outgoing messages. The returned id is what RemoveAddedSipMessageHeader
+        /// needs to remove it again.
         /// </summary>
-        public int SetRegistrar(int sessionId, string methodName, int messageType, string headerName, string headerValue)
+        public int AddSipMessageHeader(int sessionId, string methodName, int messageType, string headerName, string headerValue)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -645,9 +645,9 @@ namespace CallControl
         }
 
         /// <summary>
-        /// Removes one added header, identified by the id SetRegistrar returned.
+        /// Removes one added header, identified by the id AddSipMessageHeader returned.
         /// </summary>
-        public int SetExpire(int addedSipMessageId)
+        public int RemoveAddedSipMessageHeader(int addedSipMessageId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -659,7 +659,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_clearAddedSipMessageHeaders.
         /// </summary>
-        public int GetRegisterState()
+        public int ClearAddedSipMessageHeaders()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -669,10 +669,10 @@ namespace CallControl
         }
 
         /// <summary>
-        /// Modifies a header in outgoing messages. The returned id is what SetCallOption needs to
-        /// undo it.
+        /// Modifies a header in outgoing messages. The returned id is what
+        /// RemoveModifiedSipMessageHeader needs to undo it.
         /// </summary>
-        public int SetTransferTarget(int sessionId, string methodName, int messageType, string headerName, string headerValue)
+        public int ModifySipMessageHeader(int sessionId, string methodName, int messageType, string headerName, string headerValue)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -682,9 +682,9 @@ namespace CallControl
         }
 
         /// <summary>
-        /// Undoes one modification, identified by the id SetTransferTarget returned.
+        /// Undoes one modification, identified by the id ModifySipMessageHeader returned.
         /// </summary>
-        public int SetCallOption(int modifiedSipMessageId)
+        public int RemoveModifiedSipMessageHeader(int modifiedSipMessageId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -696,7 +696,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_clearModifiedSipMessageHeaders.
         /// </summary>
-        public int GetPort()
+        public int ClearModifiedSipMessageHeaders()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -708,7 +708,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_addSupportedMimeType.
         /// </summary>
-        public int SetCredentials(string methodName, string mimeType, string subMimeType)
+        public int AddSupportedMimeType(string methodName, string mimeType, string subMimeType)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -720,7 +720,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setAudioSamples.
         /// </summary>
-        public int SetRetry(int samples, int maxSamples)
+        public int SetAudioSamples(int samples, int maxSamples)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -732,7 +732,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setAudioDeviceId with the recording and playout device ids.
         /// </summary>
-        public int SetTimeout(int recordingDeviceId, int playoutDeviceId)
+        public int SetAudioDeviceId(int recordingDeviceId, int playoutDeviceId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -744,7 +744,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setVideoOrientation with rotation.
         /// </summary>
-        public int GetCallState(int rotation)
+        public int SetVideoOrientation(int rotation)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -756,7 +756,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setVideoDeviceId.
         /// </summary>
-        public int GetCallDuration(int deviceId)
+        public int SetVideoDeviceId(int deviceId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -768,7 +768,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setVideoResolution with the width and height.
         /// </summary>
-        public int SetCallTimer(int width, int height)
+        public int SetVideoResolution(int width, int height)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -780,7 +780,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setAudioBitrate.
         /// </summary>
-        public int SetPayloadType(int sessionId, PortSIP.AUDIOCODEC_TYPE codecType, int bitrateKbps)
+        public int SetAudioBitrate(int sessionId, PortSIP.AUDIOCODEC_TYPE codecType, int bitrateKbps)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -792,7 +792,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setVideoBitrate.
         /// </summary>
-        public int SetRtcpPort(int sessionId, int bitrateKbps)
+        public int SetVideoBitrate(int sessionId, int bitrateKbps)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -804,7 +804,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setVideoFrameRate.
         /// </summary>
-        public int SetRtpTimeout(int sessionId, int frameRate)
+        public int SetVideoFrameRate(int sessionId, int frameRate)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -816,7 +816,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_sendVideo for the session.
         /// </summary>
-        public int SetMute(int sessionId, bool sendState)
+        public int SendVideo(int sessionId, bool sendState)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -828,7 +828,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_muteMicrophone.
         /// </summary>
-        public void SetEchoCancel(bool mute)
+        public void MuteMicrophone(bool mute)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -840,7 +840,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_muteSpeaker.
         /// </summary>
-        public void SetNoiseSuppression(bool mute)
+        public void MuteSpeaker(bool mute)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -852,7 +852,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setChannelOutputVolumeScaling.
         /// </summary>
-        public void SetJitterBuffer(int sessionId, int scaling)
+        public void SetChannelOutputVolumeScaling(int sessionId, int scaling)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -864,7 +864,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setChannelInputVolumeScaling.
         /// </summary>
-        public void SetDelay(int sessionId, int scaling)
+        public void SetChannelInputVolumeScaling(int sessionId, int scaling)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -873,7 +873,7 @@ namespace CallControl
             SipNative.PortSIP_setChannelInputVolumeScaling(sdkLib, sessionId, scaling);
         }
 
-        public int SetWindow(int sessionId, nint remoteVideoWindow)
+        public int SetRemoteVideoWindow(int sessionId, nint remoteVideoWindow)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -882,7 +882,7 @@ namespace CallControl
             return SipNative.PortSIP_setRemoteVideoWindow(sdkLib, sessionId, remoteVideoWindow);
         }
 
-        public int SetVideoWindow(bool state, bool mirror, nint localVideoWindow)
+        public int DisplayLocalVideo(bool state, bool mirror, nint localVideoWindow)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -891,7 +891,7 @@ namespace CallControl
             return SipNative.PortSIP_displayLocalVideo(sdkLib, state, mirror, localVideoWindow);
         }
 
-        public int SetAutoAnswer(bool state)
+        public int SetVideoNackStatus(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -904,7 +904,7 @@ namespace CallControl
         /// Places a call with PortSIP_call. The result is a session id, so with no session it
         /// returns INVALID_SESSION_ID instead of ECoreSDKObjectNull.
         /// </summary>
-        public int SetCallForward(string callee, bool sendSdp, bool videoCall)
+        public int Call(string callee, bool sendSdp, bool videoCall)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -916,7 +916,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_rejectCall with the given code.
         /// </summary>
-        public int SetDtmfPayload(int sessionId, int code)
+        public int RejectCall(int sessionId, int code)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -928,7 +928,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_hangUp.
         /// </summary>
-        public int GetDtmf(int sessionId)
+        public int HangUp(int sessionId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -940,7 +940,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_answerCall.
         /// </summary>
-        public int SetDtmfMode(int sessionId, bool videoCall)
+        public int AnswerCall(int sessionId, bool videoCall)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -952,7 +952,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_updateCall.
         /// </summary>
-        public int SetAudioFlags(int sessionId, bool enableAudio, bool enableVideo, bool enableScreen)
+        public int UpdateCall(int sessionId, bool enableAudio, bool enableVideo, bool enableScreen)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -964,7 +964,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_hold.
         /// </summary>
-        public int SetRingTone(int sessionId)
+        public int Hold(int sessionId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -976,7 +976,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_unHold.
         /// </summary>
-        public int GetRingTone(int sessionId)
+        public int Unhold(int sessionId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -988,7 +988,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_muteSession.
         /// </summary>
-        public int SetMediaFlags(int sessionId, bool muteIncomingAudio, bool muteOutgoingAudio, bool muteIncomingVideo, bool muteOutgoingVideo)
+        public int MuteSession(int sessionId, bool muteIncomingAudio, bool muteOutgoingAudio, bool muteIncomingVideo, bool muteOutgoingVideo)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1000,7 +1000,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_forwardCall.
         /// </summary>
-        public int SetRingFile(int sessionId, string forwardTo)
+        public int ForwardCall(int sessionId, string forwardTo)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1012,7 +1012,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_pickupBLFCall using the dialog id.
         /// </summary>
-        public int SetFlag(string replaceDialogId, bool videoCall)
+        public int PickupBlfCall(string replaceDialogId, bool videoCall)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1033,7 +1033,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_refer. The outcome arrives through OnReferAccepted or OnReferRejected.
         /// </summary>
-        public int SetHoldMusic(int sessionId, string referTo)
+        public int Refer(int sessionId, string referTo)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1045,7 +1045,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_attendedRefer.
         /// </summary>
-        public int SetCallerId(int sessionId, int replaceSessionId, string referTo)
+        public int AttendedRefer(int sessionId, int replaceSessionId, string referTo)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1054,7 +1054,7 @@ namespace CallControl
             return SipNative.PortSIP_attendedRefer(sdkLib, sessionId, replaceSessionId, referTo);
         }
 
-        public int SetCallerInfo(nint handle, int sessionId, int replaceSessionId, string methodName, string target, string referTo)
+        public int AttendedRefer2(nint handle, int sessionId, int replaceSessionId, string methodName, string target, string referTo)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1066,7 +1066,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_outOfDialogRefer.
         /// </summary>
-        public int SetReferInfo(int replaceSessionId, string replaceMethod, string target, string referTo)
+        public int OutOfDialogRefer(int replaceSessionId, string replaceMethod, string target, string referTo)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1078,7 +1078,7 @@ namespace CallControl
         /// <summary>
         /// Accepts the refer identified by the referId from OnReceivedRefer.
         /// </summary>
-        public int SetContact(int referId, string originalMessage)
+        public int AcceptRefer(int referId, string originalMessage)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1090,7 +1090,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_rejectRefer.
         /// </summary>
-        public int GetSessionState(int referId)
+        public int RejectRefer(int referId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1100,9 +1100,9 @@ namespace CallControl
         }
 
         /// <summary>
-        /// Turns PCM sending for the session on or off; SendRtpPacket then supplies the data.
+        /// Turns PCM sending for the session on or off; SendPcmStreamToRemote then supplies the data.
         /// </summary>
-        public int SetVoiceFlag(int sessionId, bool state, int streamSamplesPerSec)
+        public int EnableSendPcmStreamToRemote(int sessionId, bool state, int streamSamplesPerSec)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1115,7 +1115,7 @@ namespace CallControl
         /// Sends PCM data through PortSIP_sendPcmStreamToRemote. dataLength gives how many bytes of
         /// data are used.
         /// </summary>
-        public int SendRtpPacket(int sessionId, byte[] data, int dataLength)
+        public int SendPcmStreamToRemote(int sessionId, byte[] data, int dataLength)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1125,9 +1125,9 @@ namespace CallControl
         }
 
         /// <summary>
-        /// Turns video stream sending on or off; SendPacket then supplies the frames.
+        /// Turns video stream sending on or off; SendVideoStreamToRemote then supplies the frames.
         /// </summary>
-        public int SetSendFlag(int sessionId, bool state)
+        public int EnableSendVideoStreamToRemote(int sessionId, bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1139,7 +1139,7 @@ namespace CallControl
         /// <summary>
         /// Sends one video frame of width by height.
         /// </summary>
-        public int SendPacket(int sessionId, byte[] data, int dataLength, int width, int height)
+        public int SendVideoStreamToRemote(int sessionId, byte[] data, int dataLength, int width, int height)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1151,7 +1151,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableSendScreenStreamToRemote.
         /// </summary>
-        public int SetRecvFlag(int sessionId, bool state)
+        public int EnableSendScreenStreamToRemote(int sessionId, bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1163,7 +1163,7 @@ namespace CallControl
         /// <summary>
         /// Registers audioStreamCallback for the session on this object's dispatcher.
         /// </summary>
-        public int SetDirection(int sessionId, bool enable, PortSIP.DIRECTION_MODE direction)
+        public int EnableAudioStreamCallback(int sessionId, bool enable, PortSIP.DIRECTION_MODE direction)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1175,7 +1175,7 @@ namespace CallControl
         /// <summary>
         /// Registers videoStreamCallback for the session.
         /// </summary>
-        public int SetCallDirection(int sessionId, PortSIP.DIRECTION_MODE direction)
+        public int EnableVideoStreamCallback(int sessionId, PortSIP.DIRECTION_MODE direction)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1187,7 +1187,7 @@ namespace CallControl
         /// <summary>
         /// Registers screenStreamCallback for the session.
         /// </summary>
-        public int SetHoldDirection(int sessionId, PortSIP.DIRECTION_MODE direction)
+        public int EnableScreenStreamCallback(int sessionId, PortSIP.DIRECTION_MODE direction)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1208,7 +1208,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_stopRecord.
         /// </summary>
-        public int GetRecordState(int sessionId)
+        public int StopRecording(int sessionId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1221,7 +1221,7 @@ namespace CallControl
         /// Calls PortSIP_startPlayingFileToRemote. Completion is reported through
         /// OnPlayFileFinished.
         /// </summary>
-        public int SetRecordFlag(int sessionId, string fileName, bool loop, int playAudio)
+        public int StartPlayingFileToRemote(int sessionId, string fileName, bool loop, int playAudio)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1233,7 +1233,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_stopPlayingFileToRemote.
         /// </summary>
-        public int GetRecordMode(int sessionId)
+        public int StopPlayingFileToRemote(int sessionId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1245,7 +1245,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_startPlayingFileLocally.
         /// </summary>
-        public int SetPlayFile(string fileName, bool loop, nint playVideoWindow)
+        public int StartPlayingFileLocally(string fileName, bool loop, nint playVideoWindow)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1257,7 +1257,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_stopPlayingFileLocally.
         /// </summary>
-        public int GetConnectionState()
+        public int StopPlayingFileLocally()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1269,7 +1269,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_createAudioConference.
         /// </summary>
-        public int GetTimeout()
+        public int CreateAudioConference()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1281,7 +1281,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_createVideoConference.
         /// </summary>
-        public int SendRawFrame(nint conferenceVideoWindow, int width, int height, int layout)
+        public int CreateVideoConference(nint conferenceVideoWindow, int width, int height, int layout)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1293,7 +1293,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_destroyConference.
         /// </summary>
-        public void StopRecording()
+        public void DestroyConference()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1305,7 +1305,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setConferenceVideoWindow.
         /// </summary>
-        public int SetNativeHandle(nint videoWindow)
+        public int SetConferenceVideoWindow(nint videoWindow)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1317,7 +1317,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_joinToConference.
         /// </summary>
-        public int GetMediaState(int sessionId)
+        public int JoinToConference(int sessionId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1329,7 +1329,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_removeFromConference.
         /// </summary>
-        public int SetMediaState(int sessionId)
+        public int RemoveFromConference(int sessionId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1338,7 +1338,7 @@ namespace CallControl
             return SipNative.PortSIP_removeFromConference(sdkLib, sessionId);
         }
 
-        public int SetRange(int sessionId, int bitrateKbps, int senderBitrate, int receiverBitrate)
+        public int SetAudioRtcpBandwidth(int sessionId, int bitrateKbps, int senderBitrate, int receiverBitrate)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1347,7 +1347,7 @@ namespace CallControl
             return SipNative.PortSIP_setAudioRtcpBandwidth(sdkLib,sessionId,bitrateKbps,senderBitrate,receiverBitrate);
         }
 
-        public int SetVideoRange(int sessionId, int bitrateKbps, int senderBitrate, int receiverBitrate)
+        public int SetVideoRtcpBandwidth(int sessionId, int bitrateKbps, int senderBitrate, int receiverBitrate)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1359,7 +1359,7 @@ namespace CallControl
         /// <summary>
         /// Requests statistics with PortSIP_getStatistics. The data arrives through OnStatistics.
         /// </summary>
-        public int GetVideoState(int sessionId)
+        public int GetStatistics(int sessionId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1371,7 +1371,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableVAD.
         /// </summary>
-        public void SetVideoEnabled(bool state)
+        public void EnableVad(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1383,7 +1383,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableAEC.
         /// </summary>
-        public void SetVideoMute(bool state)
+        public void EnableAec(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1395,7 +1395,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableCNG.
         /// </summary>
-        public void SetVideoFlag(bool state)
+        public void EnableCng(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1407,7 +1407,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableAGC.
         /// </summary>
-        public void SetAudioMute(bool state)
+        public void EnableAgc(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1419,7 +1419,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableANS.
         /// </summary>
-        public void SetAudioFlag(bool state)
+        public void EnableAns(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1431,7 +1431,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableAudioQos.
         /// </summary>
-        public int GetAudioFlag(bool state)
+        public int EnableAudioQos(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1443,7 +1443,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_enableVideoQos.
         /// </summary>
-        public int GetVideoFlag(bool state)
+        public int EnableVideoQos(bool state)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1455,7 +1455,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setVideoMTU.
         /// </summary>
-        public int GetPayload(int mtu)
+        public int SetVideoMtu(int mtu)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1467,7 +1467,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_sendOptions.
         /// </summary>
-        public int SetNameValue(string to, string sdp)
+        public int SendOptions(string to, string sdp)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1479,7 +1479,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_sendInfo.
         /// </summary>
-        public int SetHeader(int sessionId, string mimeType, string subMimeType, string infoContents)
+        public int SendInfo(int sessionId, string mimeType, string subMimeType, string infoContents)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1491,7 +1491,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_sendSubscription.
         /// </summary>
-        public int SetHeaderValue(string to, string eventName)
+        public int SendSubscription(string to, string eventName)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1503,7 +1503,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_terminateSubscription.
         /// </summary>
-        public int GetAudioCodec(int subscribeId)
+        public int TerminateSubscription(int subscribeId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1537,7 +1537,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setDefaultSubscriptionTime.
         /// </summary>
-        public int GetMessageState(int seconds)
+        public int SetDefaultSubscriptionTime(int seconds)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1549,7 +1549,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setDefaultPublicationTime.
         /// </summary>
-        public int GetVideoCodec(int seconds)
+        public int SetDefaultPublicationTime(int seconds)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1561,7 +1561,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setPresenceMode.
         /// </summary>
-        public int GetCodecPayload(int mode)
+        public int SetPresenceMode(int mode)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1573,7 +1573,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_presenceSubscribe.
         /// </summary>
-        public int SetProxy(string contact, string subject)
+        public int PresenceSubscribe(string contact, string subject)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1585,7 +1585,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_presenceTerminateSubscribe.
         /// </summary>
-        public int GetSessionTimer(int subscribeId)
+        public int PresenceTerminateSubscribe(int subscribeId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1597,7 +1597,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_presenceRejectSubscribe.
         /// </summary>
-        public int SetSessionTimerValue(int subscribeId)
+        public int PresenceRejectSubscribe(int subscribeId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1609,7 +1609,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_presenceAcceptSubscribe.
         /// </summary>
-        public int GetRefresh(int subscribeId)
+        public int PresenceAcceptSubscribe(int subscribeId)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1621,7 +1621,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setPresenceStatus.
         /// </summary>
-        public int SetFileName(int subscribeId, string statusText)
+        public int SetPresenceStatus(int subscribeId, string statusText)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1632,9 +1632,9 @@ namespace CallControl
 
         /// <summary>
         /// Returns the recording device count. Use it as the upper bound for deviceIndex in
-        /// GetSipMessage.
+        /// GetRecordingDeviceName.
         /// </summary>
-        public int GetLocalPort()
+        public int GetNumOfRecordingDevices()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1645,9 +1645,9 @@ namespace CallControl
 
         /// <summary>
         /// Returns the playout device count. Use it as the upper bound for deviceIndex in
-        /// GetSipHeader.
+        /// GetPlayoutDeviceName.
         /// </summary>
-        public int GetRemotePort()
+        public int GetNumOfPlayoutDevices()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1659,7 +1659,7 @@ namespace CallControl
         /// <summary>
         /// Writes the recording device name into nameUtf8, using at most nameUtf8Length characters.
         /// </summary>
-        public int GetSipMessage(int deviceIndex, System.Text.StringBuilder nameUtf8, int nameUtf8Length)
+        public int GetRecordingDeviceName(int deviceIndex, System.Text.StringBuilder nameUtf8, int nameUtf8Length)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1671,7 +1671,7 @@ namespace CallControl
         /// <summary>
         /// Writes the playout device name into nameUtf8, using at most nameUtf8Length characters.
         /// </summary>
-        public int GetSipHeader(int deviceIndex, System.Text.StringBuilder nameUtf8, int nameUtf8Length)
+        public int GetPlayoutDeviceName(int deviceIndex, System.Text.StringBuilder nameUtf8, int nameUtf8Length)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1683,7 +1683,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setSpeakerVolume.
         /// </summary>
-        public int SetSipHeader(int volume)
+        public int SetSpeakerVolume(int volume)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1695,7 +1695,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_getSpeakerVolume.
         /// </summary>
-        public int GetStatus()
+        public int GetSpeakerVolume()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1707,7 +1707,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setMicVolume.
         /// </summary>
-        public int GetNetwork(int volume)
+        public int SetMicVolume(int volume)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1719,7 +1719,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_getMicVolume.
         /// </summary>
-        public int GetLicenseInfo()
+        public int GetMicVolume()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1729,10 +1729,10 @@ namespace CallControl
         }
 
         /// <summary>
-        /// Returns the screen source count, which bounds sourceIndex in GetBuffer and
-        /// SetBufferSize.
+        /// Returns the screen source count, which bounds sourceIndex in GetScreenSourceTitle and
+        /// SelectScreenSource.
         /// </summary>
-        public int GetRefreshValue()
+        public int GetScreenSourceCount()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1744,7 +1744,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_GetScreenSourceTitle and writes at most titleLength characters into title.
         /// </summary>
-        public int GetBuffer(int sourceIndex, System.Text.StringBuilder title, int titleLength)
+        public int GetScreenSourceTitle(int sourceIndex, System.Text.StringBuilder title, int titleLength)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1756,7 +1756,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_SelectScreenSource.
         /// </summary>
-        public int SetBufferSize(int sourceIndex)
+        public int SelectScreenSource(int sourceIndex)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1768,7 +1768,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_SetScreenFrameRate.
         /// </summary>
-        public int GetBufferSize(int frameRate)
+        public int SetScreenFrameRate(int frameRate)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1780,7 +1780,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_setRemoteScreenWindow.
         /// </summary>
-        public int SetNativeValue(int sessionId, nint screenWindow)
+        public int SetRemoteScreenWindow(int sessionId, nint screenWindow)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1792,7 +1792,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_audioPlayLoopbackTest.
         /// </summary>
-        public void SetSessionFlag(bool enable)
+        public void AudioPlayLoopbackTest(bool enable)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1804,7 +1804,7 @@ namespace CallControl
         /// <summary>
         /// Returns the video capture device count.
         /// </summary>
-        public int GetSessionTimeout()
+        public int GetNumOfVideoCaptureDevices()
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1816,7 +1816,7 @@ namespace CallControl
         /// <summary>
         /// Fills both buffers for one capture device; each is limited by its own length argument.
         /// </summary>
-        public int GetCallInfo(int deviceIndex, System.Text.StringBuilder uniqueId, int uniqueIdLength, System.Text.StringBuilder deviceName, int deviceNameLength)
+        public int GetVideoCaptureDeviceName(int deviceIndex, System.Text.StringBuilder uniqueId, int uniqueIdLength, System.Text.StringBuilder deviceName, int deviceNameLength)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -1828,7 +1828,7 @@ namespace CallControl
         /// <summary>
         /// Calls PortSIP_showVideoCaptureSettingsDialogBox.
         /// </summary>
-        public int SetCallDetails(string uniqueId, int uniqueIdLength, string dialogTitle, nint parentWindow, int x, int y)
+        public int ShowVideoCaptureSettingsDialogBox(string uniqueId, int uniqueIdLength, string dialogTitle, nint parentWindow, int x, int y)
         {
             if (sdkLib == System.IntPtr.Zero)
             {
@@ -2142,7 +2142,7 @@ namespace CallControl
             return events.onScreenRawCallback(callbackObject,sessionId,callbackType,width,height,data,dataLength);
         }
         /// <summary>
-        /// Zero means no dispatcher. Initialize sets it; DestroyEngine clears it.
+        /// Zero means no dispatcher. Initialize sets it; ReleaseDispatcher clears it.
         /// </summary>
         private System.IntPtr callbackDispatcher;
         /// <summary>

@@ -86,22 +86,22 @@ namespace Device.Sip.Client
 
                 var authName = string.IsNullOrEmpty(info.Ext) ? info.Username : info.Ext;
                 Check(_client.ConfigureAccount(info.Username, info.DisplayName, authName, info.Password, info.Domain, info.Proxy, info.ProxyPort, info.StunServer, info.StunServerPort, null, 0));
-                Check(_client.EnableStun(info.EnableRport));
-                Check(_client.EnableKeepAlive(info.EnableEarlyMedia));
-                Check(_client.SetRtpPort(info.EnablePrack ? 1 : 0));
-                Check(_client.SetDebug(info.Enable3GppTags));
+                Check(_client.EnableRport(info.EnableRport));
+                Check(_client.EnableEarlyMedia(info.EnableEarlyMedia));
+                Check(_client.SetReliableProvisional(info.EnablePrack ? 1 : 0));
+                Check(_client.Enable3GppTags(info.Enable3GppTags));
                 Check(_client.SetSrtpPolicy(info.RtpSecure ? SRTP_POLICY.SRTP_POLICY_FORCE : SRTP_POLICY.SRTP_POLICY_NONE, false));
                 if (info.RtpPortStart > 0 && info.RtpPortEnd > info.RtpPortStart)
                 {
-                    Check(_client.SetSessionLimit(info.RtpPortStart, info.RtpPortEnd));
+                    Check(_client.SetRtpPortRange(info.RtpPortStart, info.RtpPortEnd));
                 }
 
                 // Calls need codecs before any audio setup chooses them.
                 Check(_client.EnableAudioCodec(AUDIOCODEC_TYPE.AUDIOCODEC_PCMU));
                 Check(_client.EnableAudioCodec(AUDIOCODEC_TYPE.AUDIOCODEC_PCMA));
-                _client.SetCallHold(true, true);
+                _client.EnableCallbackSignaling(true, true);
 
-                Check(_client.SetCodecOption(info.RegisterTimer, 0));
+                Check(_client.RegisterServer(info.RegisterTimer, 0));
                 Check(_registration.Task.Result);
 
                 if (!string.IsNullOrEmpty(info.BlfUser))
@@ -125,19 +125,19 @@ namespace Device.Sip.Client
             {
                 return;
             }
-            _client.SetMaxCalls(UnregisterWaitMilliseconds);
-            _client.CloseSession();
+            _client.UnregisterServer(UnregisterWaitMilliseconds);
+            _client.RemoveUser();
             Release();
         }
 
         public void SendKeepAlive()
         {
-            Check(Engine.SetNameValue(_serverUri, null));
+            Check(Engine.SendOptions(_serverUri, null));
         }
 
         public int Call(string number, bool video)
         {
-            return CheckId(Engine.SetCallForward(number, true, video));
+            return CheckId(Engine.Call(number, true, video));
         }
 
         public int FeatureCall(string number)
@@ -147,37 +147,37 @@ namespace Device.Sip.Client
 
         public void Answer(int sessionId)
         {
-            Check(Engine.SetDtmfMode(sessionId, false));
+            Check(Engine.AnswerCall(sessionId, false));
         }
 
         public void Reject(int sessionId, int code)
         {
-            Check(Engine.SetDtmfPayload(sessionId, code));
+            Check(Engine.RejectCall(sessionId, code));
         }
 
         public void Hangup(int sessionId)
         {
-            Check(Engine.GetDtmf(sessionId));
+            Check(Engine.HangUp(sessionId));
         }
 
         public void Hold(int sessionId)
         {
-            Check(Engine.SetRingTone(sessionId));
+            Check(Engine.Hold(sessionId));
         }
 
         public void Unhold(int sessionId)
         {
-            Check(Engine.GetRingTone(sessionId));
+            Check(Engine.Unhold(sessionId));
         }
 
         public void MuteInput(bool mute)
         {
-            Engine.SetEchoCancel(mute);
+            Engine.MuteMicrophone(mute);
         }
 
         public void Deflect(int sessionId, string number)
         {
-            Check(Engine.SetRingFile(sessionId, number));
+            Check(Engine.ForwardCall(sessionId, number));
         }
 
         public void SendDtmf(int sessionId, string digits)
@@ -193,7 +193,7 @@ namespace Device.Sip.Client
         /// </summary>
         public void TransferBlind(int sessionId, string number, bool useRefer)
         {
-            Check(useRefer ? Engine.SetHoldMusic(sessionId, number) : Engine.SetRingFile(sessionId, number));
+            Check(useRefer ? Engine.Refer(sessionId, number) : Engine.ForwardCall(sessionId, number));
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Device.Sip.Client
 
         public void TransferComplete(int heldSessionId, int consultSessionId, string ownerTel)
         {
-            Check(Engine.SetCallerId(heldSessionId, consultSessionId, ownerTel));
+            Check(Engine.AttendedRefer(heldSessionId, consultSessionId, ownerTel));
         }
 
         /// <summary>
@@ -217,17 +217,17 @@ namespace Device.Sip.Client
         /// </summary>
         public int Subscribe(string peerId)
         {
-            return CheckId(Engine.SetHeaderValue(peerId, "dialog"));
+            return CheckId(Engine.SendSubscription(peerId, "dialog"));
         }
 
         public string[] EnumeratePlayoutDevices()
         {
-            return ReadNames(Engine.GetRemotePort(), Engine.GetSipHeader);
+            return ReadNames(Engine.GetNumOfPlayoutDevices(), Engine.GetPlayoutDeviceName);
         }
 
         public string[] EnumerateRecordingDevices()
         {
-            return ReadNames(Engine.GetLocalPort(), Engine.GetSipMessage);
+            return ReadNames(Engine.GetNumOfRecordingDevices(), Engine.GetRecordingDeviceName);
         }
 
         public int IndexOfPlayoutDevice(string name)
@@ -245,15 +245,15 @@ namespace Device.Sip.Client
         /// </summary>
         public void SetupAudio(int speakerId, int microId, AUDIOCODEC_TYPE[] codecs, bool noiseReduction, bool echoCancellation, bool agc)
         {
-            Check(Engine.SetTimeout(microId, speakerId));
-            Engine.ClearCodecs();
+            Check(Engine.SetAudioDeviceId(microId, speakerId));
+            Engine.ClearAudioCodec();
             foreach (var codec in codecs)
             {
                 Check(Engine.EnableAudioCodec(codec));
             }
-            Engine.SetAudioFlag(noiseReduction);
-            Engine.SetVideoMute(echoCancellation);
-            Engine.SetAudioMute(agc);
+            Engine.EnableAns(noiseReduction);
+            Engine.EnableAec(echoCancellation);
+            Engine.EnableAgc(agc);
         }
 
         private static string[] ReadNames(int count, Func<int, StringBuilder, int, int> read)
@@ -294,7 +294,7 @@ namespace Device.Sip.Client
             var client = _client;
             _client = null;
             client?.DestroySession();
-            client?.DestroyEngine();
+            client?.ReleaseDispatcher();
         }
 
         /// <summary>
