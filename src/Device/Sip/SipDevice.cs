@@ -62,10 +62,10 @@ namespace Device.Sip
         /// Each feature is created once per device and handed out by GetFeature, so callers always
         /// get the same instance.
         /// </summary>
-        private readonly TelephonyFeature2 _telephonyMFeature;
+        private readonly SipTelephonyFeature _telephonyFeature;
         private readonly AudioFeature _audioFeature;
         private readonly VideoFeature _videoFeature;
-        private readonly PeerFeature2 _peerMFeature;
+        private readonly SipPeerFeature _peerFeature;
         private readonly NetworkFeature _networkFeature;
         /// <summary>
         /// These three fields are written by SIP callbacks and feature setup on other threads, so
@@ -118,9 +118,9 @@ namespace Device.Sip
 
         public SipDevice() : base(DeviceType.SIP)
         {
-            _telephonyMFeature = new TelephonyFeature2(this);
+            _telephonyFeature = new SipTelephonyFeature(this);
             _audioFeature = new AudioFeature(this);
-            _peerMFeature = new PeerFeature2(this);
+            _peerFeature = new SipPeerFeature(this);
             _videoFeature = new VideoFeature(this);
             _networkFeature = new NetworkFeature(this);
         }
@@ -145,11 +145,11 @@ namespace Device.Sip
             switch (type)
             {
                 case FeatureType.Telephony:
-                    return _telephonyMFeature;
+                    return _telephonyFeature;
                 case FeatureType.Audio:
                     return _audioFeature;
                 case FeatureType.Peer:
-                    return _peerMFeature;
+                    return _peerFeature;
                 case FeatureType.Video:
                     return _videoFeature;
                 case FeatureType.Network:
@@ -239,7 +239,7 @@ namespace Device.Sip
 
             if (e.Signaling.StartsWith("SUBSCRIBE", StringComparison.OrdinalIgnoreCase))
             {
-                _peerMFeature.OnSubscribeNotify(new SipMessage(e.Signaling));
+                _peerFeature.OnSubscribeNotify(new SipMessage(e.Signaling));
             }
         }
 
@@ -253,7 +253,7 @@ namespace Device.Sip
 
             if (e.Signaling.StartsWith("NOTIFY", StringComparison.OrdinalIgnoreCase))
             {
-                _peerMFeature.OnNotifyBody(new SipMessage(e.Signaling));
+                _peerFeature.OnNotifyBody(new SipMessage(e.Signaling));
             }
             else if (e.Signaling.StartsWith("INVITE", StringComparison.OrdinalIgnoreCase))
             {
@@ -265,7 +265,7 @@ namespace Device.Sip
 
                 // An INVITE on a session that is already confirmed is a re-INVITE and is treated
                 // as a call update, not a new call.
-                if (_telephonyMFeature.Calls.Any(iter => iter.HostId == e.SessionId.ToString() && iter.CallState == CallState.Confirmed))
+                if (_telephonyFeature.Calls.Any(iter => iter.HostId == e.SessionId.ToString() && iter.CallState == CallState.Confirmed))
                 {
                     Server_OnInviteUpdated(sender, eventArgs);
                 }
@@ -276,12 +276,12 @@ namespace Device.Sip
         {
             // The session id from the SDK is used as the call's host id throughout, so it must be
             // turned into a string the same way everywhere.
-            this._telephonyMFeature.CallHub.RemoveCallByHostId(e.SessionId.ToString());
+            this._telephonyFeature.CallHub.RemoveCallByHostId(e.SessionId.ToString());
         }
 
         private void Server_OnInviteConnected(object sender, InviteConnectedEventArgs e)
         {
-            _telephonyMFeature.CallHub.UpdateCall(new CallUpdateInfo(e.SessionId.ToString(), CallState.Confirmed));
+            _telephonyFeature.CallHub.UpdateCall(new CallUpdateInfo(e.SessionId.ToString(), CallState.Confirmed));
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace Device.Sip
         {
             var hostId = e.SessionId.ToString();
 
-            _telephonyMFeature.CallHub.UpdateCall(
+            _telephonyFeature.CallHub.UpdateCall(
                 new CallUpdateInfo(hostId, CallState.Failed)
                 {
                     IsCallerOwner = true,
@@ -303,7 +303,7 @@ namespace Device.Sip
             Task.Run(async () =>
             {
                 await Task.Delay(BusyWaitTimeout);
-                _telephonyMFeature.CallHub.RemoveCallByHostId(e.SessionId.ToString());
+                _telephonyFeature.CallHub.RemoveCallByHostId(e.SessionId.ToString());
             });
         }
 
@@ -328,7 +328,7 @@ namespace Device.Sip
                 contactName = assertedIdentityContact.Name;
             }
 
-            this._telephonyMFeature.CallHub.UpdateCall(
+            this._telephonyFeature.CallHub.UpdateCall(
                 new CallUpdateInfo(e.SessionId.ToString(), CallState.Confirmed)
                 {
                     IsCallerOwner = true,
@@ -347,7 +347,7 @@ namespace Device.Sip
         private void Server_OnInviteUpdated(object sender, InviteEventArgs e)
         {
             var callId = e.SessionId.ToString();
-            var call = _telephonyMFeature.CallHub.GetCallById(callId);
+            var call = _telephonyFeature.CallHub.GetCallById(callId);
             if (call == null)
             {
                 return;
@@ -364,7 +364,7 @@ namespace Device.Sip
                 ExtractNumberFromSipUri(endpoint.Address, Account),
                 UseDiversionForCallName.Value ? endpoint.Name : null));
 
-            _telephonyMFeature.CallHub.UpdateCall(
+            _telephonyFeature.CallHub.UpdateCall(
                 new CallUpdateInfo(callId)
                 {
                     Called = call.IsCallerOwner ? remote : null,
@@ -393,7 +393,7 @@ namespace Device.Sip
             }
 
             var currentCall =
-                _telephonyMFeature.CallHub.GetCallById(e.SessionId.ToString());
+                _telephonyFeature.CallHub.GetCallById(e.SessionId.ToString());
             // A queued call keeps its state; a ringing report must not move it back to Trying.
             if (currentCall != null && currentCall.CallState == CallState.Queued)
             {
@@ -408,7 +408,7 @@ namespace Device.Sip
 
             var callId = e.SessionId.ToString();
 
-            this._telephonyMFeature.CallHub.UpdateCall(
+            this._telephonyFeature.CallHub.UpdateCall(
                 new CallUpdateInfo(callId, CallState.Trying)
                 {
                     IsCallerOwner = true,
@@ -447,7 +447,7 @@ namespace Device.Sip
             }
 
             var callId = e.SessionId.ToString();
-            this._telephonyMFeature.CallHub.UpdateCall(
+            this._telephonyFeature.CallHub.UpdateCall(
                 new CallUpdateInfo(callId, CallState.Trying)
                 {
                     IsCallerOwner = true,
@@ -463,14 +463,14 @@ namespace Device.Sip
         /// </summary>
         private void Server_OnInviteTrying(object sender, InviteTryingEventArgs e)
         {
-            var currentCall = _telephonyMFeature.CallHub.GetCallById(e.SessionId.ToString());
+            var currentCall = _telephonyFeature.CallHub.GetCallById(e.SessionId.ToString());
             if (currentCall != null && currentCall.CallState == CallState.Queued)
             {
                 return;
             }
 
             var callId = e.SessionId.ToString();
-            _telephonyMFeature.CallHub.UpdateCall(
+            _telephonyFeature.CallHub.UpdateCall(
                 new CallUpdateInfo(callId, CallState.Dialing)
                 {
                     IsCallerOwner = true,
@@ -499,14 +499,14 @@ namespace Device.Sip
 
             // Another confirmed call means this one is a second line, so it gets the call-waiting
             // tone instead of the ring.
-            var hasLocalCall = _telephonyMFeature.Calls.Any(x => x.HostId != callId && x.CallState == CallState.Confirmed);
+            var hasLocalCall = _telephonyFeature.Calls.Any(x => x.HostId != callId && x.CallState == CallState.Confirmed);
 
             if (!UseDiversionForCallName.Value)
             {
                 fromPresentationStr = null;
             }
 
-            var call = _telephonyMFeature.CallHub.UpdateCall(
+            var call = _telephonyFeature.CallHub.UpdateCall(
                 new CallUpdateInfo(callId, state)
                 {
                     Caller = CreateContact(new ContactInfo(
@@ -529,7 +529,7 @@ namespace Device.Sip
                 {
                     // The short delay lets the call-hub update above settle before it is answered.
                     await Task.Delay(250);
-                    await _telephonyMFeature.Answer(call, null);
+                    await _telephonyFeature.Answer(call, null);
                 });
             }
         }
@@ -811,8 +811,8 @@ namespace Device.Sip
 
         public void Dispose()
         {
-            this._telephonyMFeature?.Dispose();
-            this._peerMFeature?.Dispose();
+            this._telephonyFeature?.Dispose();
+            this._peerFeature?.Dispose();
         }
     }
 }

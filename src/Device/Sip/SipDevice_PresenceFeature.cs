@@ -19,7 +19,7 @@ namespace Device.Sip
         /// <summary>
         /// Monitors peer line states
         /// </summary>
-        private class PeerFeature2 : PeerFeature<SipDevice>
+        private class SipPeerFeature : PeerFeature<SipDevice>
         {
             /// <summary>
             /// Peer ids are compared ignoring case in all three maps.
@@ -39,11 +39,11 @@ namespace Device.Sip
             /// </summary>
             private readonly ConcurrentDictionary<string, bool> subscribedNumbers = new ConcurrentDictionary<string, bool>();
 
-            public PeerFeature2(SipDevice device) : base(device)
+            public SipPeerFeature(SipDevice device) : base(device)
             {
             }
 
-            #region IMFeature members
+            #region PeerFeature members
 
             /// <summary>
             /// A newly created monitored peer is seeded with the last BLF state stored for its id.
@@ -243,7 +243,7 @@ namespace Device.Sip
                 // do-not-disturb flag.
                 if (monitored.Id == Device.LoadInfo.UsernameWithDomain)
                 {
-                    Device.TelephonyFeature().Cast<TelephonyFeature2>().CallHub.IsDnd = hs == HookState.NotDisturb;
+                    Device.TelephonyFeature().Cast<SipTelephonyFeature>().CallHub.IsDnd = hs == HookState.NotDisturb;
                 }
 
                 var targetPatch = new Bundle(new Dictionary<string, object>

@@ -22,7 +22,7 @@ namespace Device.Sip
         /// <summary>
         ///     Handles phone-calling features.
         /// </summary>
-        private class TelephonyFeature2 : TelephonyFeature<SipDevice>, IDisposable
+        private class SipTelephonyFeature : TelephonyFeature<SipDevice>, IDisposable
         {
             /// <summary>
             /// Holds at most one playing tone; every change goes through this lock so two tones
@@ -30,7 +30,7 @@ namespace Device.Sip
             /// </summary>
             private AsyncLocked<SoundHandle> _ringerObject;
 
-            public TelephonyFeature2(SipDevice device)
+            public SipTelephonyFeature(SipDevice device)
                 : base(device)
             {
                 this._ringerObject = new AsyncLocked<SoundHandle>();
