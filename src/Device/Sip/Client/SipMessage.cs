@@ -167,7 +167,7 @@ namespace Device.Sip.Client
             /// </summary>
             private static readonly Dictionary<string, Type> Extras = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
             {
-                { SipContentType.ReginfoXml, typeof(Client.Extras.list) },
+                { SipContentType.RlmiXml, typeof(Client.Extras.list) },
                 { SipContentType.DialogInfoXml, typeof(Client.Extras.dialoginfo) }
             };
 

@@ -40,7 +40,7 @@ namespace Device.Sip.Utils
     /// </summary>
     public static class SipContentType
     {
-        public const string ReginfoXml = "application/rlmi+xml";
+        public const string RlmiXml = "application/rlmi+xml";
         public const string DialogInfoXml = "application/dialog-info+xml";
     }
 }
