@@ -40,7 +40,7 @@ namespace Device.Sip
 
         /// <summary>
         /// Kept with the other technical constants; click-to-dial numbers are built from the
-        /// account's LicenseDomain value instead.
+        /// account's DialPrefix value instead.
         /// </summary>
         private const string ClickToDialPrefix = "CLICKTODIAL";
 
@@ -703,7 +703,7 @@ namespace Device.Sip
                 // account's audio is applied on every fresh load.
                 if ((reloaded && _audioInfo != null) || account.AudioInfo != null)
                 {
-                    await SetupAudioInUiThread(client, _audioInfo ?? account.AudioInfo, account.SourceIp);
+                    await SetupAudioInUiThread(client, _audioInfo ?? account.AudioInfo, account.RtpCodecs);
                 }
 
                 return Tuple.Create(true, client);
@@ -717,7 +717,7 @@ namespace Device.Sip
 
         /// <summary>
         /// Example: "sip:1234@host" becomes "1234". "(null)" from the SDK is replaced with the
-        /// fallback address, and when the account has a LicenseDomain prefix it is removed from the
+        /// fallback address, and when the account has a dial prefix it is removed from the
         /// front.
         /// </summary>
         private static string ExtractNumberFromSipUri(string uri, SipAccount account)
@@ -732,14 +732,14 @@ namespace Device.Sip
             }
 
             //number extraction
-            if (account.UseVideo)
+            if (account.StripNonDigits)
             {
                 ret = ret.DigitsOnly();
             }
 
-            if (!ret.IsNullOrEmpty() && !account.LicenseDomain.IsNullOrEmpty())
+            if (!ret.IsNullOrEmpty() && !account.DialPrefix.IsNullOrEmpty())
             {
-                ret = ret.StripPrefix(account.LicenseDomain, StringComparison.OrdinalIgnoreCase);
+                ret = ret.StripPrefix(account.DialPrefix, StringComparison.OrdinalIgnoreCase);
             }
 
             return ret;

@@ -119,7 +119,7 @@ namespace Device.Sip
             /// This value is the codec list from custom data and is passed as rtpCodecs to
             /// SetupAudioInUiThread.
             /// </summary>
-            public string SourceIp => LoadInfo.CustomData?
+            public string RtpCodecs => LoadInfo.CustomData?
                 .GetValueOrDefault(CustomDataKeys.SipCodecs, null);
 
             public int RtpPortStart => LoadInfo.CustomData?
@@ -130,7 +130,7 @@ namespace Device.Sip
                 .GetValueOrDefault(CustomDataKeys.SipRtpPortEnd, null)
                 .ToSafe(0) ?? 0;
 
-            public bool UseVideo => LoadInfo.CustomData?
+            public bool StripNonDigits => LoadInfo.CustomData?
                 .GetValueOrDefault(CustomDataKeys.SipTransportEncryptEnabled, null)
                 .ToSafe(false) ?? false;
 
@@ -138,7 +138,7 @@ namespace Device.Sip
 
             public NetworkInfo NetworkInfo => LoadInfo.NetworkInfo;
 
-            public string LicenseDomain => LoadInfo.CustomData?
+            public string DialPrefix => LoadInfo.CustomData?
                 .GetValueOrDefault(CustomDataKeys.VoicemailPennyToneText, null);
         }
     }

@@ -23,7 +23,7 @@ namespace Device.Sip
                     // it again; with no client it is still stored.
                     if (client != null)
                     {
-                        await SetupAudioInUiThread(client, info, Device.Account?.SourceIp);
+                        await SetupAudioInUiThread(client, info, Device.Account?.RtpCodecs);
                     }
 
                     Device._audioInfo = info;

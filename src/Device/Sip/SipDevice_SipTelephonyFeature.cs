@@ -220,19 +220,19 @@ namespace Device.Sip
 
             /// <summary>
             /// Click-to-dial places an ordinary call to the destination with the account's
-            /// LicenseDomain prefix in front; it fails when no prefix is set.
+            /// dial prefix in front; it fails when no prefix is set.
             /// </summary>
             public override async Task<Call> PickupCall(PreparedNumber destination, DialingEndpoint dialingEndpoint)
             {
                 var clickToDialUser = Device.Account;
 
-                if (String.IsNullOrEmpty(clickToDialUser.LicenseDomain))
+                if (String.IsNullOrEmpty(clickToDialUser.DialPrefix))
                 {
                     throw new UserFriendlyException("CLICK TO DIAL IS NULL/MISSING");
                 }
 
                 //call with prefix on server
-                return await InnerMakeCallAsync((PreparedNumber)(clickToDialUser.LicenseDomain + destination), null);
+                return await InnerMakeCallAsync((PreparedNumber)(clickToDialUser.DialPrefix + destination), null);
             }
 
             protected override Task InnerAnswer(Call call, DialingEndpoint dialingEndpoint)
