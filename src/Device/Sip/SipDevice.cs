@@ -36,7 +36,7 @@ namespace Device.Sip
         public const int BusyWaitTimeout = 4000;
 
         /// <summary>Fallback address</summary>
-        private const string CurrentAddr = "0.0.0.0";
+        private const string FallbackAddress = "0.0.0.0";
 
         /// <summary>
         /// Kept with the other technical constants; click-to-dial numbers are built from the
@@ -45,7 +45,7 @@ namespace Device.Sip
         private const string ClickToDialPrefix = "CLICKTODIAL";
 
         /// <summary>Call-Info parameter requesting an automatic answer</summary>
-        private const string NoAutoPickup = "answer-after=0";
+        private const string AutoAnswerParameter = "answer-after=0";
 
         /// <summary>
         /// Mapper from device settings values to PortSIP lib-native settings for SIP transport
@@ -88,7 +88,7 @@ namespace Device.Sip
         /// <summary>
         /// Zero or less turns the keep-alive loop into a single registration; a positive value is
         /// both the loop period in milliseconds and half the silence limit in
-        /// TrySubscribeToOwnerInfo.
+        /// TrySendKeepAlive.
         /// </summary>
         private Lazy<int> ServerRegisterTimeout { get; } =
             new Lazy<int>(() => Branding.Current.GetString("serverRegisterTimeout").ToSafe(0));
@@ -190,7 +190,7 @@ namespace Device.Sip
                 // that is still registering is not judged by its packet time.
                 if (IsReady && keepAlive)
                 {
-                    await ClientLock.ReaderLock(TrySubscribeToOwnerInfo, false);
+                    await ClientLock.ReaderLock(TrySendKeepAlive, false);
                 }
             }
             catch (Exception e)
@@ -311,7 +311,7 @@ namespace Device.Sip
         /// Fired when the remote side answers an outgoing call. The asserted identity, when
         /// allowed, overrides both the number and the name of the called party.
         /// </summary>
-        private void Server_OnInviteOriginated(object sender, InviteEventArgs e)
+        private void Server_OnInviteAnswered(object sender, InviteEventArgs e)
         {
             var contactAddress = e.Callee;
             string contactName = null;
@@ -523,7 +523,7 @@ namespace Device.Sip
             // answer-after=0, matched ignoring case.
             if (ServerRtpSymmetric.Value &&
                 e.SipMessage.CallInfo != null &&
-                e.SipMessage.CallInfo.IndexOf(NoAutoPickup, StringComparison.OrdinalIgnoreCase) >= 0)
+                e.SipMessage.CallInfo.IndexOf(AutoAnswerParameter, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 Task.Run(async () =>
                 {
@@ -567,7 +567,7 @@ namespace Device.Sip
         /// </summary>
         private Task Terminate()
         {
-            Logger.Trace(CurrentAddr, hkProfile, DeviceType.ToString(), 1105);
+            Logger.Trace(FallbackAddress, hkProfile, DeviceType.ToString(), 1105);
 
             return ClientLock.UpdateObject(TryDisposeClient);
         }
@@ -650,7 +650,7 @@ namespace Device.Sip
 
                 // A network set at runtime wins over the account's; auto-detect binds to 0.0.0.0.
                 var network = _networkInfo ?? account.NetworkInfo;
-                var sourceIp = CurrentAddr;
+                var sourceIp = FallbackAddress;
                 if (network != null && !network.IsAutoDetect)
                 {
                     sourceIp = network.GetIpAddressFromInterface();
@@ -665,7 +665,7 @@ namespace Device.Sip
                 client.InviteTrying += Server_OnInviteTrying;
                 client.InviteSessionProgress += Server_OnInviteSessionProgress;
                 client.InviteRinging += Server_OnInviteRinging;
-                client.InviteAnswered += Server_OnInviteOriginated;
+                client.InviteAnswered += Server_OnInviteAnswered;
                 client.InviteFailure += Server_OnInviteFailure;
                 client.InviteUpdated += Server_OnInviteUpdated;
                 client.InviteConnected += Server_OnInviteConnected;
@@ -728,7 +728,7 @@ namespace Device.Sip
             // The SDK writes a missing URI as the text "(null)".
             if ("(null)" == ret)
             {
-                ret = CurrentAddr;
+                ret = FallbackAddress;
             }
 
             //number extraction
@@ -749,7 +749,7 @@ namespace Device.Sip
         /// A null client is skipped quietly. When packets have been seen, a silence longer than
         /// twice the register timeout throws, and KeepAliveProc then tears the client down.
         /// </summary>
-        private Task TrySubscribeToOwnerInfo(SipClient client)
+        private Task TrySendKeepAlive(SipClient client)
         {
             if (client == null)
             {
@@ -791,7 +791,7 @@ namespace Device.Sip
                 client.InviteTrying -= Server_OnInviteTrying;
                 client.InviteSessionProgress -= Server_OnInviteSessionProgress;
                 client.InviteRinging -= Server_OnInviteRinging;
-                client.InviteAnswered -= Server_OnInviteOriginated;
+                client.InviteAnswered -= Server_OnInviteAnswered;
                 client.InviteFailure -= Server_OnInviteFailure;
                 client.InviteUpdated -= Server_OnInviteUpdated;
                 client.InviteConnected -= Server_OnInviteConnected;
