@@ -133,7 +133,7 @@ namespace Device.Sip
                     return;
                 }
 
-                if (content.TryDeserialize(out dialoginfo parsed4))
+                if (content.TryDeserialize(out dialoginfo parsed))
                 {
                     var nativeId = message.FromContact.Address;
                     if (!subscribedNumbers.ContainsKey(nativeId))
@@ -141,7 +141,7 @@ namespace Device.Sip
                         return;
                     }
 
-                    HandleDialoginfo(parsed4);
+                    HandleDialoginfo(parsed);
                 }
                 else
                 {

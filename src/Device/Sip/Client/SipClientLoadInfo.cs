@@ -32,7 +32,7 @@ namespace Device.Sip.Client
         /// <summary>
         /// ToSafe falls back to 120 when the branding value is missing or does not convert.
         /// </summary>
-        public int RegisterTimer { get; set; } = Branding.Current.GetString(Constants.DEFAULT_320_TIMEOUT).ToSafe(120);
+        public int RegisterTimer { get; set; } = Branding.Current.GetString(Constants.DEFAULT_REGISTER_TIMER).ToSafe(120);
         /// <summary>
         /// These flags default to off when branding gives no usable value.
         /// </summary>

@@ -12,7 +12,7 @@ namespace Device.Sip.Utils
 
         public const string AgentString = "Device.Sip";
 
-        public const string DEFAULT_320_TIMEOUT = "sipRegisterTimer";
+        public const string DEFAULT_REGISTER_TIMER = "sipRegisterTimer";
         public const string DEFAULT_EnableRport = "sipEnableRport";
         public const string DEFAULT_ENABLE_PRACK = "sipEnablePrack";
         public const string DEFAULT_Enable3GppTags = "sipEnable3GppTags";
